@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using telnovel.datamodel.utils.display;
 
 namespace telnovel.datamodel
 {

@@ -3,9 +3,7 @@ using System.Xml;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using System.Collections.ObjectModel;
-using telnovel.writer;
 using System.Windows;
-using telnovel.datamodel.serializer;
 
 namespace telnovel.datamodel
 {
