@@ -7,8 +7,6 @@ namespace telnovel.ui
     using seldetro;
     using System.ComponentModel.Composition;
     using telnovel.ui;
-    using telnovel.shared;
-    using SharpGL.Enumerations;
 
     /// <summary>
     /// Keeps settings in a dictionary for lookup and in a list for XML serialization; both must

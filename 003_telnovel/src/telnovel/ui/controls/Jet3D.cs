@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using SharpGL;
-using SharpGL.SceneGraph;
 // ReSharper disable InconsistentNaming
 using GlmNet;
 

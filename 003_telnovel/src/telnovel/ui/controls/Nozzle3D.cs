@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using SharpGL;
-using SharpGL.SceneGraph;
 using SharpGL.Shaders;
 using GlmNet;
 using prid = System.Windows.Media.PixelFormats;
