@@ -83,8 +83,7 @@ namespace telnovel.datamodel
         public double Diameter
         {
             get { return _diameter; }
-            // Raises "Radius", not "Diameter", so views bound to Diameter get no notice.
-            set { _diameter = value; NotifyPropertyChanged("Radius"); }
+            set { _diameter = value; NotifyPropertyChanged("Diameter"); }
         }
 
         double _width;

@@ -455,9 +455,7 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    // This branch stores the horizontal angle value into Depth,
-                                    // overwriting the value read from the Depth line.
-                                    j.Depth = Convert.ToDouble(t0);
+                                    j.HAng = Convert.ToDouble(t0);
                                     j.LQ_LM = Convert.ToDouble(t1);
                                 }
                             }
