@@ -640,7 +640,7 @@ namespace telnovel.datamodel
                                 // be filled in with labels when it is formatted later.
                                 string key = "{0}(" + o.Name + ")-{1}(" + riser.Name + ")-{2}(" + n.Name + ")";
                                 // For a riser nozzle the depth is the outfall depth minus the
-                                // riser height; for a bare nozzle it is minus its port depth. For
+                                // riser height; for a bare nozzle it is minus its port height. For
                                 // example, 20 - 3 gives 17.
                                 outfallDetailsList.Add(new KeyValuePair<string, double>(key, OutfallDepth - riser.Height));
                             }
@@ -649,7 +649,7 @@ namespace telnovel.datamodel
                         {
                             Nozzle n = i as Nozzle;
                             string key = "{0}(" + o.Name + ")-{2}(" + n.Name + ")";
-                            outfallDetailsList.Add(new KeyValuePair<string, double>(key, OutfallDepth - n.PortDepth));
+                            outfallDetailsList.Add(new KeyValuePair<string, double>(key, OutfallDepth - n.PortHeight));
                         }
                     }
                 }

@@ -156,7 +156,7 @@ namespace telnovel.tests
             s.Outfalls[0].Depth = 30;
 
             Assert.Equal(Scenario.ValidateError.ErrDepth, s.ParameterValidResult(0));
-            Assert.Equal(new[] { 27.0, 27.0, 30.0 }, s.AbnormalDepthNozzles.Select(kv => kv.Value));
+            Assert.Equal(new[] { 27.0, 27.0, 28.5 }, s.AbnormalDepthNozzles.Select(kv => kv.Value));
             Assert.Equal("{0}(O1)-{1}(R1)-{2}(N1)", s.AbnormalDepthNozzles[0].Key);
         }
 

@@ -24,6 +24,25 @@ namespace telnovel.ui
             // "-" stays as the name when none is stored, and it is still appended to the key
             // before hashing.
             string name = "-";
+            bool badkey = IsBadKey(ref name);
+
+            if (!badkey)
+            {
+                String strLicensedTo  = String.Format((System.Windows.Application.Current as App).Resources["strLicensedTo"] as string, name);
+                license.Text = strLicensedTo;
+            } else
+            {
+                license.Text = (System.Windows.Application.Current as App).Resources["strTrialTitle"] as string;
+                license.Foreground = new SolidColorBrush(Colors.Maroon);
+            }
+        }
+
+        /// <summary>
+        /// The licence check on the stored key, shared with MainWindow's start. Fills name from
+        /// the registry when one is stored.
+        /// </summary>
+        public static bool IsBadKey(ref string name)
+        {
             RegistryKey collection;
             // Keys the user cannot write cause OpenSubKey to throw, because the key is opened
             // writable.
@@ -49,16 +68,7 @@ namespace telnovel.ui
                     { badkey = true; } 
                 }
             }
-
-            if (!badkey)
-            {
-                String strLicensedTo  = String.Format((System.Windows.Application.Current as App).Resources["strLicensedTo"] as string, name);
-                license.Text = strLicensedTo;
-            } else
-            {
-                license.Text = (System.Windows.Application.Current as App).Resources["strTrialTitle"] as string;
-                license.Foreground = new SolidColorBrush(Colors.Maroon);
-            }
+            return badkey;
         }
 
 

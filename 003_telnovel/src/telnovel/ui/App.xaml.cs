@@ -232,7 +232,7 @@ namespace telnovel.ui
         int selectdiscnum = 0;
         bool _isclipplaneenabled = false;  // 剖面开启吗
         vec3 _clipplanehoverpos;
-        ClipplaneType _clipplanetype = ClipplaneType.None;
+        ClipplaneType _clipplanetype = ClipplaneType.Horizontal;
         double _jetclippedhspan = 0;
         double _jetclippedvspan = 0;
         FlowDirection uiflowdirection = FlowDirection.LeftToRight;

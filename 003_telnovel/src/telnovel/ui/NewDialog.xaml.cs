@@ -268,7 +268,7 @@ namespace telnovel.ui
             }
 
             // V1.7 Fix for Density Mode in Temp
-            if (Scenario.DensityMode == AmbientDensityMode.WithTransport)
+            if (Scenario.DensityMode == AmbientDensityMode.SalinityTemperature)
             {
                 foreach(var o in Scenario.Outfalls)
                 {
@@ -370,7 +370,7 @@ namespace telnovel.ui
 				// box only reports; creation goes on afterwards.
 				if (app.TheScenario.ParameterValidResult(
 											 0).HasFlag(
-																  Scenario.ValidateError.AbnormalNozzleDepth))
+																  Scenario.ValidateError.ErrDepth))
 				{
 					foreach (KeyValuePair<string, double> kvp
 									 in app.TheScenario.AbnormalDepthNozzles)
@@ -510,10 +510,9 @@ namespace telnovel.ui
 							return;
 						}
 
-						// The temperature check starts at the second level, because the loop
-						// starts at 1.
-						if (thisOne.Currents[i].Temperature == default(double)
-						    && ac.Scenario.DensityMode == AmbientDensityMode.WithTransport)
+						// Each pair i - 1, i is checked, so the first level's temperature counts too.
+						if ((thisOne.Currents[i - 1].Temperature == default(double) || thisOne.Currents[i].Temperature == default(double))
+						    && ac.Scenario.DensityMode == AmbientDensityMode.SalinityTemperature)
                         {
 							MessageDialog.Show(
 								this,
@@ -652,17 +651,17 @@ namespace telnovel.ui
 			// Switching type discards every outfall and adds one of the new type. OutfallType must
 			// be set before the add, because btnAddOutfall_Click reads it. Picking the same type
 			// again keeps the outfalls.
-			if (OutfallType != OutfallType.Round)
+			if (OutfallType != OutfallType.Rod)
 			{
 				this.Scenario.Outfalls.Clear();
 
-				OutfallType = OutfallType.Round;
+				OutfallType = OutfallType.Rod;
 
 				this.btnAddOutfall_Click(null, null); //V1.0.3 Update
 			}
 			else
 			{
-				OutfallType = OutfallType.Round;
+				OutfallType = OutfallType.Rod;
 			}
 
 			var asm = Assembly.GetExecutingAssembly();
@@ -796,7 +795,7 @@ namespace telnovel.ui
 			object parameter, CultureInfo culture)
 		{
 			// The binding source and the ConverterParameter must both be OutfallType values; the
-			// XAML passes OutfallType.Flat or OutfallType.Round as the parameter, and anything
+			// XAML passes OutfallType.Flat or OutfallType.Rod as the parameter, and anything
 			// else makes these casts throw.
 			var thisone = (OutfallType)value;
 			var standard = (OutfallType)parameter;

@@ -35,6 +35,11 @@ namespace telnovel.ui {
             // Snapshot taken before any binding can write to App.Global; Cancel_Click restores
             // from it, so it must come after InitializeComponent but before the dialog is shown.
             settingsbackup = App.Global.Clone() as GlobalSettings;
+            App app = App.Current as App;
+            if (app.TheScenario != null) {
+                txtMaxTimeStep.Text = app.TheScenario.MaxTimeStep.ToString();
+                chkContinuousMode.IsChecked = app.TheScenario.IsContinuousMode;
+            }
         }
 
 
@@ -69,6 +74,7 @@ namespace telnovel.ui {
                 if (int.TryParse(txtMaxTimeStep.Text, out maxtimestep)) {
                     app.TheScenario.MaxTimeStep = maxtimestep;
                 }
+                app.TheScenario.IsContinuousMode = chkContinuousMode.IsChecked == true;
                 MessageDialog.Show(this, (string)App.Current.Resources["strInformation"], (string)App.Current.Resources["strResimulate"]);
             }
             Close();

@@ -70,7 +70,8 @@ namespace telnovel.ui
 
         private void Start_Click(object sender, RoutedEventArgs e)
         {
-            this.Close();
+            // Only Start lets the program go on with a bad key; closing the window otherwise does not.
+            this.DialogResult = true;
         }
 
         private void Purchase_Click(object sender, RoutedEventArgs e)

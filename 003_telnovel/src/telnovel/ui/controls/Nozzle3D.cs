@@ -238,14 +238,19 @@ namespace telnovel.ui.controls {
             double a = PortHeight / height;
             double r = a * topr + (1 - a) * botr;
 
-            mat4 rotatemat = glm.rotate(new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]), (float)(HAngle / 180 * Math.PI), new vec3(0, 1, 0));
+            mat4 pos = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
+            // As in JetClip, only a nozzle on an outfall is moved along it by Distance.
+            if (((telnovel.datamodel.OutFallItem)_nozzle).Parent is telnovel.datamodel.Outfall) {
+                pos = glm.translate(pos, new vec3(0, 0, (float)Distance));
+            }
+            mat4 rotatemat = glm.rotate(pos, (float)(HAngle / 180 * Math.PI), new vec3(0, 1, 0));
             vec3 nozzpos = new vec3((float)r, (float)PortHeight, 0);
             vec3 jpos = rotatemat.to_mat3() * nozzpos;
             mat4 retfound = default(mat4);
             // The match is by reference, not by value, so only this nozzle's own jet object counts
             // as a match.
             if (this.Jet3D != null && (object)this.Jet3D.Jet == (object)jet) {
-                this.Jet3D.GetJetMatrix(modelmatrix, jet, ref retfound, jpos);
+                this.Jet3D.GetJetMatrix(pos, jet, ref retfound, jpos);
                 ret = retfound;
                 return true;
             }

@@ -318,7 +318,7 @@ namespace telnovel.ui.controls
 
             // The vertex count drawn in Render depends on the same Type test, so both branches
             // must be kept in step with it.
-            if (_outfall.Type == OutfallType.pipe)
+            if (_outfall.Type == OutfallType.Flat)
             {
                 // The slab spans x in [-r, r] and z in [-r, Length+r], with a thickness of r/8
                 // below y=0. For example, Width 2 and Length 10 give x in [-1, 1], z in [-1, 11]
@@ -369,7 +369,7 @@ namespace telnovel.ui.controls
             else
             {
                 float r = (float)Width * 0.5f;
-                if(_outfall.Type == OutfallType.AMD)
+                if(_outfall.Type == OutfallType.Rod)
                 {
                     r = (float)Diameter * 0.5f;
                 }
@@ -504,7 +504,7 @@ namespace telnovel.ui.controls
                     break;
             }
 
-            if (_outfall.Type == OutfallType.pipe)
+            if (_outfall.Type == OutfallType.Flat)
             {
                 gl.DrawArrays((int)OpenGL.GL_TRIANGLES, 0, 36);
             }

@@ -36,7 +36,7 @@ namespace telnovel.ui.controls {
                 // Embedded layout: one row and two fixed columns (275 for the tree, 300 for the
                 // editor). With the rows cleared, every child shares row 0, so the button bar and
                 // Run are collapsed first.
-                if (Mode != EmbeddedMode.Full) {
+                if (Mode != EmbeddedMode.MainUI) {
                     buttons.Visibility = Visibility.Collapsed;
                     btnSim.Visibility = Visibility.Collapsed;
 
@@ -80,7 +80,7 @@ namespace telnovel.ui.controls {
         private void OutfallControl_Loaded(object sender, RoutedEventArgs e) {
             // In non-Full modes nothing is bound to App. The host must set Scenario and
             // AmbientCondition itself, and Mode must be set before Loaded fires.
-            if (Mode != EmbeddedMode.Full) { return; }
+            if (Mode != EmbeddedMode.MainUI) { return; }
 
             Binding bind = new Binding() {
                 Source = (App.Current as App),
@@ -162,8 +162,8 @@ namespace telnovel.ui.controls {
             var scenario = this.Scenario;
 
             if (this.AmbientCondition == null) { return; }
-            int ambientIndex = (App.Current as App).AmbientIndex;
-            // Assumes AmbientIndex is within Ambients. An out-of-range index throws here.
+            // App's index belongs to the main scenario; the wizard shows the ambient at index 0.
+            int ambientIndex = Mode == EmbeddedMode.MainUI ? (App.Current as App).AmbientIndex : 0;
             double ambientMaxDepth = this.AmbientCondition.Ambients[ambientIndex].MaxDepth;
 
             // The new outfall goes 20 past the outfall with the largest XOffset and takes that
@@ -189,7 +189,7 @@ namespace telnovel.ui.controls {
             Outfall ao = new datamodel.Outfall();
             ao.XOffset = outfall_pos + 20;
             ao.YOffset = outfall_y;
-            ao.Type = OutfallType.Diffuser;
+            ao.Type = OutfallType.Rod;
             ao.Name = itemName;
             ao.Length = 200;
             ao.Diameter = 4;
@@ -492,7 +492,7 @@ namespace telnovel.ui.controls {
             var scenario = this.Scenario;
 
             if (this.AmbientCondition == null) { return; }
-            int ambientIndex = (App.Current as App).AmbientIndex;
+            int ambientIndex = Mode == EmbeddedMode.MainUI ? (App.Current as App).AmbientIndex : 0;
             double ambientMaxDepth = this.AmbientCondition.Ambients[ambientIndex].MaxDepth;
 
             var outfall_pos = double.MinValue;
@@ -514,7 +514,7 @@ namespace telnovel.ui.controls {
             Outfall ao = new datamodel.Outfall();
             ao.XOffset = outfall_pos + 20;
             ao.YOffset = outfall_y;
-            ao.Type = OutfallType.Port;
+            ao.Type = OutfallType.Flat;
             ao.Name = itemName;
             ao.Width = 4;
             ao.Length = 200;
@@ -629,7 +629,7 @@ namespace telnovel.ui.controls {
             string errorCaption = "";
             string errorList = "";
 
-            if(mainApp.TheScenario.ParameterValidResult(0).HasFlag(Scenario.ValidateError.HEIGHT)) {
+            if(mainApp.TheScenario.ParameterValidResult(0).HasFlag(Scenario.ValidateError.ErrDepth)) {
                 errorCaption = Application.Current.Resources["strInvalidParameters"] as string;
                 errorList = (string)Application.Current.Resources["strErrorHeight"] + Environment.NewLine;
                 // Each key is a format string whose {0}, {1} and {2} are filled with the localized

@@ -60,7 +60,7 @@ namespace telnovel.ui.controls
         void ProfileControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Embedded hosts supply Scenario, AmbientIndex and AmbientCondition themselves.
-            if (Mode != EmbeddedMode.Standalone)
+            if (Mode != EmbeddedMode.MainUI)
                 return;
             Binding b = new Binding("TheScenario");
             b.Source = App.Current as App;
@@ -394,6 +394,7 @@ namespace telnovel.ui.controls
             {
                 return;
             }
+            levels.ItemsSource = amb.Currents;
             // Gridlines and labels are rebuilt only when a window moved. RefreshBars is bumped so
             // anything bound to it redraws too.
             if (UpdateRanges(amb) == 1)
@@ -401,7 +402,8 @@ namespace telnovel.ui.controls
                 RebuildVerticalLines();
                 RefreshBars++;
             }
-            double depthDiff = amb.MaxDepth;
+            // A lone level at depth 0 gives MaxDepth 0; 1 keeps y a number instead of 0 / 0.
+            double depthDiff = amb.MaxDepth > 0 ? amb.MaxDepth : 1;
 
 
             // If nothing is selected, or the selection matches none of the cached strings, an
@@ -434,7 +436,7 @@ namespace telnovel.ui.controls
             line.Points = pc;
         }
 
-        EmbeddedMode _mode = EmbeddedMode.Standalone;
+        EmbeddedMode _mode = EmbeddedMode.MainUI;
         /// <summary>
         /// Leaving standalone mode drops the application bindings. Setting standalone again does
         /// not restore them; only the Loaded handler sets them.
@@ -448,7 +450,7 @@ namespace telnovel.ui.controls
             set
             {
                 _mode = value;
-                if (_mode != EmbeddedMode.Standalone)
+                if (_mode != EmbeddedMode.MainUI)
                 {
                     BindingOperations.ClearBinding(this, ScenarioProperty);
                     BindingOperations.ClearBinding(this, AmbientIndexProperty);
