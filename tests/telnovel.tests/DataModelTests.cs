@@ -10,7 +10,7 @@ namespace telnovel.tests
     public class DataModelTests
     {
         // One outfall "O1" at 20 m: riser "R1" (height 3) with nozzles "N1", "N2", and a bare nozzle "N3".
-        static Scenario MakeScenario()
+        internal static Scenario MakeScenario()
         {
             Scenario s = new Scenario();
             Outfall o = new Outfall { Name = "O1", Depth = 20, Density = 1.0, Temperature = 15 };

@@ -14,23 +14,14 @@ namespace telnovel.tests
         [Fact]
         public void RunGivesEveryNozzleAJetPerAmbient()
         {
-            Scenario s = new Scenario();
-            Outfall o = new Outfall { Name = "O1", Depth = 20, Density = 1.0 };
-            Riser r = new Riser { Name = "R1", Height = 3, Parent = o };
-            r.Nozzles.Add(new Nozzle { Name = "N1", Flow = 0.05, Diameter = 0.15, HAngle = 0, VAngle = 10, PortHeight = 2, Parent = r });
-            r.Nozzles.Add(new Nozzle { Name = "N2", Flow = 0.05, Diameter = 0.15, HAngle = 180, VAngle = 10, PortHeight = 2, Parent = r });
-            o.OutFallItems.Add(r);
-            o.OutFallItems.Add(new Nozzle { Name = "N3", Flow = 0.1, Diameter = 0.2, HAngle = 45, VAngle = 0, PortHeight = 1, Parent = o });
-            s.Outfalls.Add(o);
-            AmbientCondition ac = new AmbientCondition { Name = "#1" };
-            for (int i = 0; i < 2; i++)
-            {
-                Ambient a = new Ambient(3600 * i, 30 + 60 * i);
-                a.Currents.Add(new Current(0, 1.020, 0.1 + 0.2 * i, 0, a));
-                a.Currents.Add(new Current(25, 1.025, 0.05, 0, a));
-                ac.Ambients.Add(a);
-            }
-            s.AmbientConditions.Add(ac);
+            Scenario s = DataModelTests.MakeScenario();
+            AmbientCondition ac = s.AmbientConditions[0];
+            Ambient later = ac.Ambients[0].Clone();
+            later.TimeInstance = 3600;
+            later.Direction = 90;
+            ac.Ambients.Add(later);
+            Outfall o = s.Outfalls[0];
+            Riser r = (Riser)o.OutFallItems[0];
 
             s.CleanupTimeInstanceJets();
             string run = Path.Combine(Path.GetTempPath(), "telnovel-" + Guid.NewGuid().ToString("N"));
