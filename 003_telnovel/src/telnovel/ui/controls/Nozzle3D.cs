@@ -167,11 +167,16 @@ namespace telnovel.ui.controls {
 
             // The model matrix is copied column by column, so the rotation below leaves the
             // caller's matrix untouched. Angles are given in degrees and converted to radians.
-            mat4 rotatemat = glm.rotate(new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]), (float)(HAngle / 180 * Math.PI), new vec3(0, 1, 0));
+            mat4 pos = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
+            // As in JetClip, only a nozzle on an outfall is moved along it by Distance.
+            if (((telnovel.datamodel.OutFallItem)_nozzle).Parent is telnovel.datamodel.Outfall) {
+                pos = glm.translate(pos, new vec3(0, 0, (float)Distance));
+            }
+            mat4 rotatemat = glm.rotate(pos, (float)(HAngle / 180 * Math.PI), new vec3(0, 1, 0));
 
-            // The nozzle is rotated by HAngle about Y, moved out to radius r at PortHeight and
-            // Distance, then tilted by VAngle about Z in its own frame.
-            mat4 trans = glm.rotate(glm.translate(rotatemat, new vec3((float)r, (float)PortHeight, (float)Distance)), (float)(VAngle / 180 * Math.PI), new vec3(0, 0, 1));
+            // The nozzle is rotated by HAngle about Y, moved out to radius r at PortHeight, then
+            // tilted by VAngle about Z in its own frame.
+            mat4 trans = glm.rotate(glm.translate(rotatemat, new vec3((float)r, (float)PortHeight, 0)), (float)(VAngle / 180 * Math.PI), new vec3(0, 0, 1));
             // The world-space nozzle origin is cached here so that SeletedOutfallStructure can
             // focus the camera on it. It stays stale until the nozzle is drawn once.
             _focuspos = new vec3(trans * new vec4(0, 0, 0, 1));
@@ -192,13 +197,13 @@ namespace telnovel.ui.controls {
             gl.DrawArrays((uint)OpenGL.GL_TRIANGLES, 0, 18 * slice);
             _vba.Unbind(gl);
 
-            vec3 nozzpos = new vec3((float)r, (float)PortHeight, (float)Distance);
+            vec3 nozzpos = new vec3((float)r, (float)PortHeight, 0);
             // The jet origin only takes the rotation part of the matrix, so the jet receives the
             // nozzle position without the model translation.
             vec3 jpos = rotatemat.to_mat3() * nozzpos;
 
             if (this.Jet3D != null) {
-                this.Jet3D.Render(modelmatrix, jpos, mode, jetdiskindex, HAngle);
+                this.Jet3D.Render(pos, jpos, mode, jetdiskindex, HAngle);
             }
         }
 

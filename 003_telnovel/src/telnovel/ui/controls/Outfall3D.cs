@@ -385,7 +385,7 @@ namespace telnovel.ui.controls
                 vec3 g_yaxis = new vec3(0, 1, 0);
                 vec3 deltavec = topcenter - bottomcenter;
 
-                // The ring radius always comes from Diameter, while r (Width, or Diameter for AMD)
+                // The ring radius always comes from Diameter, while r (Width, or Diameter for Rod)
                 // only sets how far the ends extend along z.
                 float x0 = (float)Diameter*0.5f;
                 // y0 and x1 hold the cosine and sine of the previous ring angle. They start at

@@ -78,7 +78,7 @@ namespace telnovel.ui.controls {
         }
 
         private void OutfallControl_Loaded(object sender, RoutedEventArgs e) {
-            // In non-Full modes nothing is bound to App. The host must set Scenario and
+            // In modes other than MainUI nothing is bound to App. The host must set Scenario and
             // AmbientCondition itself, and Mode must be set before Loaded fires.
             if (Mode != EmbeddedMode.MainUI) { return; }
 
@@ -223,12 +223,6 @@ namespace telnovel.ui.controls {
 
             if (button.DataContext == null) { return; }
 
-            // Regeneration is suppressed while items are added, then rebuilt once after the riser
-            // is placed.
-            VisualizerControl vc = seldetro.SELDETROControlBase.GetRunningInstanceOfType(typeof(VisualizerControl)) as VisualizerControl;
-
-            if (vc != null) { vc.SuppressVBORegen = true; }
-
             Riser new_riser = null;
             Outfall o = null;
             if (button.DataContext is Outfall) {
@@ -236,6 +230,12 @@ namespace telnovel.ui.controls {
             } else if (button.DataContext is Riser) {
                 o = ((button.DataContext as Riser) as OutFallItem).Parent as Outfall;
             } else { return; }
+
+            // Regeneration is suppressed while items are added, then rebuilt once after the riser
+            // is placed.
+            VisualizerControl vc = seldetro.SELDETROControlBase.GetRunningInstanceOfType(typeof(VisualizerControl)) as VisualizerControl;
+
+            if (vc != null) { vc.SuppressVBORegen = true; }
             double max_pos = o.GetMaxDistance();
             // riser duplication
             Riser prevRiser = null;
@@ -595,7 +595,7 @@ namespace telnovel.ui.controls {
 
             int ambientIndex = mainApp.AmbientIndex;
             // This loops over App.SelectedAmbientCondition, while the guards above check
-            // this.AmbientCondition. In Full mode they are the same object through the TwoWay
+            // this.AmbientCondition. In MainUI mode they are the same object through the TwoWay
             // binding.
             foreach (Ambient ambient in mainApp.SelectedAmbientCondition.Ambients) {
 

@@ -27,9 +27,9 @@ namespace telnovel.ui.controls
         public static readonly DependencyProperty DensityModeProperty = DependencyProperty.Register("_ambientdensitymode", typeof(AmbientDensityMode), typeof(ProfileControl), new PropertyMetadata(AmbientDensityMode.Density, OnDensityModeChanged));
 
         /// <summary>
-        /// There is no change callback, so changing the index alone does not redraw.
+        /// A new index rebinds the chart to that ambient of the same condition.
         /// </summary>
-        public static readonly DependencyProperty AmbientIndexProperty = DependencyProperty.Register("AmbientIndex", typeof(int), typeof(ProfileControl), new PropertyMetadata(0));
+        public static readonly DependencyProperty AmbientIndexProperty = DependencyProperty.Register("AmbientIndex", typeof(int), typeof(ProfileControl), new PropertyMetadata(0, (d, e) => (d as ProfileControl).SetAmbientCondition((d as ProfileControl).AmbientCondition)));
 
         public static readonly DependencyProperty AmbientConditionProperty = DependencyProperty.Register("AmbientCondition", typeof(AmbientCondition), typeof(ProfileControl), new PropertyMetadata(null, OnAmbientConditionChanged));
 
@@ -67,17 +67,18 @@ namespace telnovel.ui.controls
             b.Mode = BindingMode.OneWay;
             BindingOperations.SetBinding(this, ScenarioProperty, b);
 
-            b = new Binding("AmbientIndex");
-            b.Source = App.Current as App;
-            b.Mode = BindingMode.OneWay;
-            BindingOperations.SetBinding(this, AmbientIndexProperty, b);
-
             b = new Binding("SelectedAmbientCondition");
             b.Source = App.Current as App;
             // TwoWay, so the condition chosen with SetValue in OnScenarioChanged is written back
             // to the application without dropping this binding.
             b.Mode = BindingMode.TwoWay;
             BindingOperations.SetBinding(this, AmbientConditionProperty, b);
+
+            // Bound after the condition, so the app's index is only applied to the app's condition.
+            b = new Binding("AmbientIndex");
+            b.Source = App.Current as App;
+            b.Mode = BindingMode.OneWay;
+            BindingOperations.SetBinding(this, AmbientIndexProperty, b);
         }
         /// <summary>
         /// Read once per instance. The chart and axis code compare the combo box selection against
@@ -167,8 +168,8 @@ namespace telnovel.ui.controls
 
             MultiBinding bMulti = new MultiBinding();
             Binding b = new Binding("Refresh");
-            // The source is fixed to the ambient at AmbientIndex when the binding is made. Later
-            // changes to AmbientIndex do not move it.
+            // The source is the ambient at AmbientIndex; a later index change rebinds it through
+            // SetAmbientCondition.
             b.Source = AmbientCondition.Ambients[AmbientIndex];
             b.Mode = BindingMode.OneWay;
 
