@@ -78,6 +78,8 @@ namespace telnovel.ui
             if (!SELDETROControlBase.IsControlLoaded(id))
             {
                 SELDETROWindow win = SELDETROWindow.GetNewAuxWindow();
+                win.Width = 300;
+                win.Height = 200;
                 win.Show();
                 win.dock.AddSingleControlToBaseDock(id);
                 SELDETROWindow.auxwindows.Add(win);
