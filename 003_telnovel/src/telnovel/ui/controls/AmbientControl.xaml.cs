@@ -149,7 +149,6 @@ namespace telnovel.ui.controls
                 c.Parent = a;
             }
             a.Currents.Add(c);
-            a.NotifyRefresh();
             levels.SelectedItem = c;
         }
 
@@ -164,7 +163,6 @@ namespace telnovel.ui.controls
             Current c = (levels.SelectedItem as Current) ?? a.Currents[a.Currents.Count - 1];
             a.Currents.Remove(c);
             a.FindMaxDepth();
-            a.NotifyRefresh();
         }
 
         /// <summary>

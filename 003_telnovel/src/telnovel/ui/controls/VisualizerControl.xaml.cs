@@ -59,7 +59,6 @@ namespace telnovel.ui.controls
 
         bool sectionpending = false;
         float clipminx, clipmaxx, clipminy, clipmaxy;
-        List<Jet3D> clipjets = new List<Jet3D>();
         VertexBufferArray surfacevba;
         VertexBufferArray clipvba;
         int clipvertexcount;
@@ -581,7 +580,6 @@ namespace telnovel.ui.controls
                     clipcorners = new vec3[] { P + S * minx + T * miny, P + S * maxx + T * miny, P + S * maxx + T * maxy, P + S * minx + T * maxy };
                 }
             }
-            clipjets = jets;
             clipminx = minx;
             clipmaxx = maxx;
             clipminy = miny;
