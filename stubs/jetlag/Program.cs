@@ -2,8 +2,9 @@
 // there (the layout Nozzle.WriteUdfFile writes), follows each jet with a simple Lagrangian
 // model (the jet leaves the port at its angles, entrains ambient water, widens, dilutes, bends
 // with the mean current and rises or sinks with its buoyancy) and writes SUSPEND and VISDATA in
-// the layout Scenario.ReadVISData parses. Numbers are read and written in the current culture,
-// as the program writes UDF and reads the results.
+// the layout Scenario.ReadVISData parses. Numbers are read and written in the invariant culture:
+// the program writes UDF and reads the results with a decimal point (it runs with an English or
+// Chinese culture), while this process starts in the Windows user's locale.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -49,7 +50,7 @@ namespace jetlag
                     i += 6 + layercount;
 
                     RunJet(title, port[0], (int)port[1], port[2], port[3], port[4], current[0], current[1],
-                        int.Parse(limits[limits.Length - 2], CultureInfo.CurrentCulture),
+                        int.Parse(limits[limits.Length - 2], CultureInfo.InvariantCulture),
                         Density(effluent[1], effluent[2]), layers.OrderBy(x => x[0]).ToList(), suspend, vis);
                 }
             }
@@ -63,7 +64,7 @@ namespace jetlag
 
         static double[] Numbers(string line)
         {
-            return Split(line).Select(s => double.Parse(s, CultureInfo.CurrentCulture)).ToArray();
+            return Split(line).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         }
 
         /// <summary>
@@ -220,10 +221,10 @@ namespace jetlag
             if (double.IsNaN(value) || double.IsInfinity(value)) value = 0;
             foreach (string format in new[] { "0.0000", "0.000", "0.00", "0.0", "0", "0.00E+0", "0.0E+0", "0E+0" })
             {
-                string s = value.ToString(format, CultureInfo.CurrentCulture);
+                string s = value.ToString(format, CultureInfo.InvariantCulture);
                 if (s.Length < width) return s.PadLeft(width);
             }
-            return value.ToString("0E+0", CultureInfo.CurrentCulture).PadLeft(width);
+            return value.ToString("0E+0", CultureInfo.InvariantCulture).PadLeft(width);
         }
     }
 }
