@@ -109,9 +109,14 @@ namespace telnovel.ui
 
         private void New_Click(object sender, RoutedEventArgs e)
         {
+            Scenario before = (Application.Current as App).TheScenario;
             new NewDialog() { Owner = this }.ShowDialog();
-            // A new scenario has no file yet, so the next Save asks for one.
-            filename = null;
+            // A new scenario has no file yet, so the next Save asks for one; a cancelled wizard
+            // leaves the open scenario and its file as they were.
+            if ((Application.Current as App).TheScenario != before)
+            {
+                filename = null;
+            }
         }
 
         private void Open_Click(object sender, RoutedEventArgs e)
