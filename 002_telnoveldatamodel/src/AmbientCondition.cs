@@ -37,6 +37,7 @@ namespace telnovel.datamodel
 
         public AmbientCondition()
         {
+            _ambients.CollectionChanged += _ambients_CollectionChanged;
         }
 
         [XmlElement("Ambient", Type = typeof(Ambient))]
@@ -47,10 +48,6 @@ namespace telnovel.datamodel
             {
                 _ambients = value;
                 NotifyPropertyChanged("Ambients");
-
-                // The handler is attached only when the collection is replaced, so the list
-                // created by the field initializer raises no TotalTimeinSeconds change until this
-                // setter runs.
                 _ambients.CollectionChanged += _ambients_CollectionChanged;
             }
         }

@@ -78,8 +78,8 @@ namespace telnovel.datamodel
                     return _density;
                 }
                 double p = _density;
-                // Density in g/cm³ (default 1.0246) is turned into a sigma-style excess over 1000,
-                // corrected for temperature, then divided back into g/cm³.
+                // With a temperature (salinity mode) Density holds the salinity in ppt: its sigma-0
+                // is corrected for temperature to sigma-t, then turned into g/cm³.
                 double R = ((6.8E-6 * p - 0.000482) * p + 0.8149) * p - 0.093;
                 double A = 1.0E-06 * _temperature * ((0.01667 * _temperature - 0.8164) * _temperature + 18.03);
                 double B = 0.001 * _temperature * ((0.0010843 * _temperature - 0.09818) * _temperature + 4.7867);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
@@ -187,7 +188,7 @@ namespace telnovel.datamodel
             sw.WriteLine("0 0 1      0 0 0 0 0  0 0 0 0 " + (optContMode ? 1 : 0));
             // Port depth is taken as outfall depth minus port height. Example: depth 20, height
             // 1.5 gives 18.5.
-            sw.WriteLine(string.Format("{0:0.000000} 1 {1:0.000000} {2:0.000000} {3:0.000000}", Flow, Diameter, VAngle, of.Depth - PortHeight)); //Don't use PortDepth
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0.000000} 1 {1:0.000000} {2:0.000000} {3:0.000000}", Flow, Diameter, VAngle, of.Depth - PortHeight)); //Don't use PortDepth
 
             double speedsum = 0.0;
             List<string> currentpart = new List<string>();
@@ -197,30 +198,28 @@ namespace telnovel.datamodel
                 if (prof != null)
                 {
                     speedsum += prof.Speed;
-                    string str2 = string.Format("{0:0.000000}     {1:0.000000}     {2:0.000000}     {3:0.000000}", prof.Depth, prof.Density, prof.Temperature, prof.Speed);
+                    string str2 = string.Format(CultureInfo.InvariantCulture, "{0:0.000000}     {1:0.000000}     {2:0.000000}     {3:0.000000}", prof.Depth, prof.Density, prof.Temperature, prof.Speed);
                     currentpart.Add(str2);
                 }
             }
-            if (a.Currents.Count > 0)
+            if (currentpart.Count > 0)
             {
-                // Mean speed over all layers. Null entries add nothing but still count in the
-                // divisor.
-                speedsum /= a.Currents.Count();
+                // Mean speed over the layers written; null entries are skipped.
+                speedsum /= currentpart.Count;
             }
 
             // The angle is relative to the current direction. Example: HAngle 45, direction 30
             // gives 45 - 60 = -15.
-            sw.WriteLine(string.Format("{0:0.000000} {1:0.000000} {2:0.000000}", speedsum, HAngle - (90 - a.Direction), 999));
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0.000000} {1:0.000000} {2:0.000000}", speedsum, HAngle - (90 - a.Direction), 999));
 
             string str3 = "0.0 2 3    200        0 0 0. 0.5 0. -1. 1. .1  {0:0} {1:0}";
 
-            sw.WriteLine(string.Format(str3, 1500, 100));
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, str3, 1500, 100));
 
             string str4 = "{0:0} {1:0.000000} {2:0.000000}";
 
-            // The layer count written here must match the number of layer lines that follow, and
-            // both skip no entries.
-            sw.WriteLine(string.Format(str4, a.Currents.Count, of.Density, of.Temperature));
+            // The layer count written here matches the number of layer lines that follow.
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, str4, currentpart.Count, of.Density, of.Temperature));
 
             foreach (string s in currentpart)
             {

@@ -99,9 +99,7 @@ namespace telnovel.datamodel
             set
             {
                 _defaultangularspacing = value;
-                // The notification name differs from the property name, so bindings to
-                // DefaultAngularSpacing are not told of changes.
-                NotifyPropertyChanged("DefaultSpacing");
+                NotifyPropertyChanged("DefaultAngularSpacing");
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -116,11 +117,10 @@ namespace telnovel.datamodel
 
             try
             {
-                // The writer is closed only on success; if Serialize throws, the file handle stays
-                // open until it is collected.
-                TextWriter textWriter = new StreamWriter(path);
-                serializer.Serialize(textWriter, theScenario);
-                textWriter.Close();
+                using (TextWriter textWriter = new StreamWriter(path))
+                {
+                    serializer.Serialize(textWriter, theScenario);
+                }
             }
             catch (Exception e)
             {
@@ -216,9 +216,10 @@ namespace telnovel.datamodel
                 // handle that.
                 if (File.Exists(path))
                 {
-                    FileStream readScenario = File.OpenRead(path);
-                    theScenario = (Scenario)serializer.Deserialize(readScenario);
-                    readScenario.Close();
+                    using (FileStream readScenario = File.OpenRead(path))
+                    {
+                        theScenario = (Scenario)serializer.Deserialize(readScenario);
+                    }
                 }
                 return PostProcess(theScenario);
             }
@@ -246,35 +247,33 @@ namespace telnovel.datamodel
                     // shorter new file would otherwise keep stale trailing bytes.
                     File.Delete(filelocation);
                 }
-                FileStream fs = new FileStream(filelocation, FileMode.OpenOrCreate);
-                StreamWriter sw = new StreamWriter(fs);
-
-                if (inObj == null)
+                using (FileStream fs = new FileStream(filelocation, FileMode.OpenOrCreate))
+                using (StreamWriter sw = new StreamWriter(fs))
                 {
-                    // Write all the nozzles in the riser risers
-
-                    foreach (Outfall o in Outfalls)
+                    if (inObj == null)
                     {
-                        // This test sits inside the loop but cannot change between iterations; a
-                        // null ambient leaves the file created but empty.
-                        if (ambient != null)
+                        // Write all the nozzles in the riser risers
+
+                        foreach (Outfall o in Outfalls)
                         {
-                            o.WriteUdfFile(sw, ambient, _isContinuousMode);
+                            // This test sits inside the loop but cannot change between
+                            // iterations; a null ambient leaves the file created but empty.
+                            if (ambient != null)
+                            {
+                                o.WriteUdfFile(sw, ambient, _isContinuousMode);
+                            }
                         }
                     }
+                    else if (inObj is Nozzle)
+                    {
+                        // Just write the nozzle
+                        (inObj as Nozzle).WriteUdfFile(sw, Outfalls.First(), ambient, null, false);
+                    }
+                    else if (inObj is Outfall)
+                    {
+                        (inObj as Outfall).WriteUdfFile(sw, ambient, _isContinuousMode);
+                    }
                 }
-                else if (inObj is Nozzle)
-                {
-                    // Just write the nozzle
-                    (inObj as Nozzle).WriteUdfFile(sw, Outfalls.First(), ambient, null, false);
-                }
-                else if (inObj is Outfall)
-                {
-                    (inObj as Outfall).WriteUdfFile(sw, ambient, _isContinuousMode);
-                }
-
-                sw.Close();
-                fs.Close();
             }
             catch (Exception e)
             {
@@ -355,8 +354,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.TotalQ = Convert.ToDouble(t0);
-                                    j.Qj = Convert.ToDouble(t1);
+                                    j.TotalQ = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.Qj = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Port No. ...")
@@ -366,7 +365,7 @@ namespace telnovel.datamodel
                                 if(j != null)
                                 {
                                     j.PortNo = Convert.ToInt32(t0);
-                                    j.Mj = Convert.ToDouble(t1);
+                                    j.Mj = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Depth    ...")
@@ -375,8 +374,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.Depth = Convert.ToDouble(t0);
-                                    j.BJ = Convert.ToDouble(t1);
+                                    j.Depth = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.BJ = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Diameter ...")
@@ -385,8 +384,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.Diameter = Convert.ToDouble(t0);
-                                    j.LQ = Convert.ToDouble(t1);
+                                    j.Diameter = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.LQ = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Uj       ...")
@@ -395,8 +394,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.Uj = Convert.ToDouble(t0);
-                                    j.Lm = Convert.ToDouble(t1);
+                                    j.Uj = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.Lm = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Ua       ...")
@@ -405,8 +404,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.UA = Convert.ToDouble(t0);
-                                    j.LB = Convert.ToDouble(t1);
+                                    j.UA = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.LB = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " dp/pa    ...")
@@ -415,8 +414,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.DP_PA = Convert.ToDouble(t0);
-                                    j.LM = Convert.ToDouble(t1);
+                                    j.DP_PA = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.LM = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " po       ...")
@@ -425,8 +424,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.PO = Convert.ToDouble(t0);
-                                    j.Sm = Convert.ToDouble(t1);
+                                    j.PO = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.Sm = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " pa       ...")
@@ -435,8 +434,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.Pa = Convert.ToDouble(t0);
-                                    j.Sb = Convert.ToDouble(t1);
+                                    j.Pa = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.Sb = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Ver. ang ...")
@@ -445,8 +444,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.VAng = Convert.ToDouble(t0);
-                                    j.LQ_Lm = Convert.ToDouble(t1);
+                                    j.VAng = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.LQ_Lm = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Hor. ang ...")
@@ -455,8 +454,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.HAng = Convert.ToDouble(t0);
-                                    j.LQ_LM = Convert.ToDouble(t1);
+                                    j.HAng = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.LQ_LM = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Fd       ...")
@@ -465,8 +464,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.Fd = Convert.ToDouble(t0);
-                                    j.Lm_lb = Convert.ToDouble(t1);
+                                    j.Fd = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.Lm_lb = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Substring(0,13) == " Uj/Ua    ...")
@@ -475,8 +474,8 @@ namespace telnovel.datamodel
                                 string t1 = Line.Substring(44,9).Trim();
                                 if(j != null)
                                 {
-                                    j.Uj_Ua = Convert.ToDouble(t0);
-                                    j.LM_lb = Convert.ToDouble(t1);
+                                    j.Uj_Ua = Convert.ToDouble(t0, CultureInfo.InvariantCulture);
+                                    j.LM_lb = Convert.ToDouble(t1, CultureInfo.InvariantCulture);
                                 }
                             }
                             else if(Line.Length == 27 && Line.Substring(0,19) == "  NUMBER OF STEPS =")
@@ -535,35 +534,38 @@ namespace telnovel.datamodel
                                 string[] del = {" "};
                                 string[] coord;
                                 coord = Line.Split(del, StringSplitOptions.RemoveEmptyEntries);
-                                // A row that does not split into 12 fields still adds an empty
-                                // disc with default values.
+                                // A row that does not split into 12 fields is skipped.
                                 if(coord.Length == 12)
                                 {
                                     double d = 0;
-                                    if(double.TryParse(coord[0].Trim(), out d) && double.TryParse(coord[1].Trim(), out d) && double.TryParse(coord[2].Trim(), out d) && double.TryParse(coord[3].Trim(), out d) && double.TryParse(coord[4].Trim(), out d) && double.TryParse(coord[5].Trim(), out d) && double.TryParse(coord[6].Trim(), out d) && double.TryParse(coord[7].Trim(), out d) && double.TryParse(coord[8].Trim(), out d) && double.TryParse(coord[9].Trim(), out d) && double.TryParse(coord[10].Trim(), out d) && double.TryParse(coord[11].Trim(), out d))
+                                    if(double.TryParse(coord[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[10].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) && double.TryParse(coord[11].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                                     { 
                                         // Good job for not using the trim, using the split on the cell and still timming the spaces otherwise
                                         // the parse sees a blank sapce as NaN;
-                                        j.CenterX = double.Parse(coord[0].Trim());
+                                        j.CenterX = double.Parse(coord[0].Trim(), CultureInfo.InvariantCulture);
                                         // The second and third columns are swapped and the second
                                         // is negated, to map the file's axes onto the display
                                         // axes.
-                                        j.CenterY = double.Parse(coord[2].Trim());
-                                        j.CenterZ = -double.Parse(coord[1].Trim());
-                                        j.Radius = double.Parse(coord[3].Trim());
-                                        j.HAngle = double.Parse(coord[4].Trim());
-                                        j.VAngle = double.Parse(coord[5].Trim());
-                                        j.Velocity = double.Parse(coord[6].Trim());
-                                        j.Thickness = double.Parse(coord[7].Trim());
-                                        j.Interval = double.Parse(coord[8].Trim());
-                                        j.MaxConc = double.Parse(coord[9].Trim());
-                                        j.AverageConc = double.Parse(coord[10].Trim());
-                                        j.Dilution = double.Parse(coord[11].Trim());
+                                        j.CenterY = double.Parse(coord[2].Trim(), CultureInfo.InvariantCulture);
+                                        j.CenterZ = -double.Parse(coord[1].Trim(), CultureInfo.InvariantCulture);
+                                        j.Radius = double.Parse(coord[3].Trim(), CultureInfo.InvariantCulture);
+                                        j.HAngle = double.Parse(coord[4].Trim(), CultureInfo.InvariantCulture);
+                                        j.VAngle = double.Parse(coord[5].Trim(), CultureInfo.InvariantCulture);
+                                        j.Velocity = double.Parse(coord[6].Trim(), CultureInfo.InvariantCulture);
+                                        j.Thickness = double.Parse(coord[7].Trim(), CultureInfo.InvariantCulture);
+                                        j.Interval = double.Parse(coord[8].Trim(), CultureInfo.InvariantCulture);
+                                        j.MaxConc = double.Parse(coord[9].Trim(), CultureInfo.InvariantCulture);
+                                        j.AverageConc = double.Parse(coord[10].Trim(), CultureInfo.InvariantCulture);
+                                        j.Dilution = double.Parse(coord[11].Trim(), CultureInfo.InvariantCulture);
                                     }
                                     else
                                     {
                                         continue;
                                     }
+                                }
+                                else
+                                {
+                                    continue;
                                 }
                                 // A data row before any name line makes this index -1, which
                                 // throws.
@@ -664,10 +666,8 @@ namespace telnovel.datamodel
                     {
                         foreach (KeyValuePair<string, double> kv in outfallDetailsList)
                         {
-                            // A nozzle deeper than an ambient's MaxDepth is flagged. The check
-                            // runs once per ambient, so the same nozzle can appear several times
-                            // in the list.
-                            if (a.MaxDepth < kv.Value)
+                            // A nozzle deeper than an ambient's MaxDepth is flagged, once.
+                            if (a.MaxDepth < kv.Value && !AbnormalDepthNozzles.Contains(kv))
                             {
                                 AbnormalDepthNozzles.Add(kv);
                             }

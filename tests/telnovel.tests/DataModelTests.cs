@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using telnovel.datamodel;
@@ -79,16 +80,26 @@ namespace telnovel.tests
         {
             Scenario s = MakeScenario();
             string file = Path.Combine(TempDir(), "UDF");
-
-            s.WriteUdfFile(file, null, 0, s.AmbientConditions[0]);
+            // a null layer is not written, and a comma-decimal culture does not change the numbers
+            s.AmbientConditions[0].Ambients[0].Currents.Add(null);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                s.WriteUdfFile(file, null, 0, s.AmbientConditions[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(new[] { "O1-R1-N1", "O1-R1-N2", "O1-N3" }, lines.Where(l => l.StartsWith("O1-")).ToArray());
             int n3 = Array.IndexOf(lines, "O1-N3");
             // flow, 1, diameter, vertical angle, port depth = outfall depth - port height
-            Assert.Equal(new[] { 1.0, 1, 0.3, 0, 18.5 }, lines[n3 + 2].Split(' ').Select(double.Parse));
+            Assert.Equal(new[] { 1.0, 1, 0.3, 0, 18.5 }, lines[n3 + 2].Split(' ').Select(v => double.Parse(v, CultureInfo.InvariantCulture)));
             // mean speed, horizontal angle relative to the current: 45 - (90 - 30)
-            Assert.Equal(new[] { 0.2, -15, 999 }, lines[n3 + 3].Split(' ').Select(double.Parse));
+            Assert.Equal(new[] { 0.2, -15, 999 }, lines[n3 + 3].Split(' ').Select(v => double.Parse(v, CultureInfo.InvariantCulture)));
             Assert.Equal(2, int.Parse(lines[n3 + 5].Split(' ')[0]));
             Assert.Equal(lines.Length, n3 + 8);
         }
@@ -126,7 +137,17 @@ namespace telnovel.tests
                 "O1-R1-N1", header, DiscRow(0, 0, -17, 0.1), DiscRow(1, 2, -16, 0.3),
                 "O1-N3", header, DiscRow(5, 0, -18.5, 0.15) });
 
-            s.ReadVISData(Path.Combine(dir, "VISDATA"), Path.Combine(dir, "SUSPEND"));
+            // the model writes dot decimals, whatever the user's culture
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                s.ReadVISData(Path.Combine(dir, "VISDATA"), Path.Combine(dir, "SUSPEND"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             s.RecusiveSetJetIndex(0);
 
             Riser r = (Riser)s.Outfalls[0].OutFallItems[0];
