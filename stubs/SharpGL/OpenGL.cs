@@ -26,6 +26,8 @@ namespace SharpGL
 
         public void BindTexture(uint target, uint texture) { }
 
+        public void DeleteBuffers(int n, uint[] buffers) { }
+
         // Nothing is drawn, so every pixel read back is the cleared background: zeroes.
         public void ReadPixels(int x, int y, int width, int height, uint format, uint type, byte[] pixels)
         {

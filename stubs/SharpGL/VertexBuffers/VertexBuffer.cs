@@ -8,5 +8,7 @@ namespace SharpGL.VertexBuffers
         public void Bind(OpenGL gl) { }
 
         public void SetData(OpenGL gl, uint index, float[] data, bool normalised, int size) { }
+
+        public uint VertexBufferObject { get; private set; }
     }
 }

@@ -30,6 +30,8 @@ namespace telnovel.ui.controls
         // so N discs requires N-1 cylinders
 
         private bool _requirevboregen;
+        private List<SharpGL.VertexBuffers.VertexBuffer> _buffers = new List<SharpGL.VertexBuffers.VertexBuffer>();
+        private List<SharpGL.VertexBuffers.VertexBuffer> _buffersCap = new List<SharpGL.VertexBuffers.VertexBuffer>();
 
         public Jet3D(telnovel.datamodel.Jet j, SharpGL.OpenGL gl, VisualizerControl vc)
         {
@@ -113,6 +115,7 @@ namespace telnovel.ui.controls
             // The cap buffer is deleted and rebuilt on every animated frame so that its fan sits
             // on the disc currently being revealed.
             RegenerateCapVBO(jetdiskindex);
+            if (ibufCap == null) return;
 
             // drawing is split into two parts. first is dissipating cylinders a wall
             // the second is 'ONLY' 96 simple traigle sequences that constructs the last 
@@ -1130,10 +1133,11 @@ namespace telnovel.ui.controls
         /// flagged. Layout: ring d occupies vertices d*32 .. d*32+31. Ring Count repeats the last
         /// disc with its axis as the normal, for a flat cap, and vertex Count*32+32 is the cap
         /// centre. Index count is 192*(Count-1)+96, which Render depends on. Fewer than two discs
-        /// makes the neighbour lookup throw, and the empty catch then leaves partial buffers.
+        /// makes the neighbour lookup throw, and the catch then leaves no index buffer to draw.
         /// </summary>
         public void RegenerateVBO()
         {
+            if (gl == null) return;
             if (_vc.SuppressVBORegen)
             {
                 _requirevboregen = true;
@@ -1145,6 +1149,8 @@ namespace telnovel.ui.controls
             // 1 is normal buffer
             // 2 is concentration buffer [0, 1] with mapping
             if (_vba != null) _vba.Delete(gl);
+            gl.DeleteBuffers(_buffers.Count, _buffers.Select(b => b.VertexBufferObject).ToArray());
+            _buffers.Clear();
 
             _vba = new SharpGL.VertexBuffers.VertexBufferArray();
             _vba.Create(gl);
@@ -1278,24 +1284,28 @@ namespace telnovel.ui.controls
 
                 var posbuf = new SharpGL.VertexBuffers.VertexBuffer();
                 posbuf.Create(gl);
+                _buffers.Add(posbuf);
                 posbuf.Bind(gl);
                 posbuf.SetData(gl, 0, v.SelectMany(vt => vt.to_array()).ToArray(), false, 3);
 
 
                 var normalbuf = new SharpGL.VertexBuffers.VertexBuffer();
                 normalbuf.Create(gl);
+                _buffers.Add(normalbuf);
                 normalbuf.Bind(gl);
                 normalbuf.SetData(gl, 1, n.SelectMany(vt => vt.to_array()).ToArray(), false, 3);
 
 
                 var concbuf = new SharpGL.VertexBuffers.VertexBuffer();
                 concbuf.Create(gl);
+                _buffers.Add(concbuf);
                 concbuf.Bind(gl);
                 concbuf.SetData(gl, 2, cc.SelectMany(vt => vt.to_array()).ToArray(), false, 2);
             }
             catch (Exception)
             {
-
+                // A mesh that could not be built is not drawn.
+                ibuf = null;
             }
             _vba.Unbind(gl);
 
@@ -1316,6 +1326,8 @@ namespace telnovel.ui.controls
         public void RegenerateCapVBO(int jetdiskindex)
         {
             if (_vbaCap != null) _vbaCap.Delete(gl);
+            gl.DeleteBuffers(_buffersCap.Count, _buffersCap.Select(b => b.VertexBufferObject).ToArray());
+            _buffersCap.Clear();
 
             _vbaCap = new SharpGL.VertexBuffers.VertexBufferArray();
             _vbaCap.Create(gl);
@@ -1365,9 +1377,14 @@ namespace telnovel.ui.controls
 
                     // Z = prev, Y = t, X = s 
                     var Ny = Cnext - Cprev;
-                    // Unlike the tube mesh, a zero tangent is not replaced here, and normalizing
-                    // it yields an invalid vector.
-                    Ny = glm.normalize(Ny);
+                    // As in the tube mesh, a zero tangent is replaced, since normalizing it would
+                    // yield an invalid vector.
+                    if (Ny.x == 0 && Ny.y == 0 && Ny.z == 0)
+                    {
+                        Ny = new vec3(1, 0, 0);
+                    }
+                    else
+                        Ny = glm.normalize(Ny);
 
 
                     if (Math.Abs(Ny[0] - prev[0]) < 0.000001f &&
@@ -1414,22 +1431,26 @@ namespace telnovel.ui.controls
 
                 var posbuf = new SharpGL.VertexBuffers.VertexBuffer();
                 posbuf.Create(gl);
+                _buffersCap.Add(posbuf);
                 posbuf.Bind(gl);
                 posbuf.SetData(gl, 0, v.SelectMany(vt => vt.to_array()).ToArray(), false, 3);
 
                 var normalbuf = new SharpGL.VertexBuffers.VertexBuffer();
                 normalbuf.Create(gl);
+                _buffersCap.Add(normalbuf);
                 normalbuf.Bind(gl);
                 normalbuf.SetData(gl, 1, n.SelectMany(vt => vt.to_array()).ToArray(), false, 3);
 
                 var concbuf = new SharpGL.VertexBuffers.VertexBuffer();
                 concbuf.Create(gl);
+                _buffersCap.Add(concbuf);
                 concbuf.Bind(gl);
                 concbuf.SetData(gl, 2, cc.SelectMany(vt => vt.to_array()).ToArray(), false, 2);
             }
             catch (Exception)
             {
-
+                // A cap that could not be built is not drawn.
+                ibufCap = null;
             }
 
             _vbaCap.Unbind(gl);

@@ -23,6 +23,7 @@ namespace telnovel.ui.controls {
         const int slice = 16;
 
         bool _requirevboregen;
+        List<SharpGL.VertexBuffers.VertexBuffer> _buffers = new List<SharpGL.VertexBuffers.VertexBuffer>();
 
 
         public Nozzle3D(telnovel.datamodel.Nozzle n, SharpGL.OpenGL gl, VisualizerControl vc) {
@@ -272,6 +273,8 @@ namespace telnovel.ui.controls {
         }
 
         public void RegenerateVBO() {
+            // Without a GL context no geometry is built.
+            if (gl == null) return;
             // While the visualizer suppresses rebuilds, only a pending flag is set.
             // RecurseRebuildVBOs rebuilds the geometry later, once the suppression is lifted.
             if (_vc.SuppressVBORegen) {
@@ -282,9 +285,11 @@ namespace telnovel.ui.controls {
             // geometry a second time.
             _requirevboregen = false;
 
-            // The old GPU array is released before a new one is created, so repeated angle or
-            // diameter changes do not pile up buffers.
+            // The old GPU array and its buffers are released before new ones are created, so
+            // repeated angle or diameter changes do not pile up buffers.
             if (_vba != null) _vba.Delete(gl);
+            gl.DeleteBuffers(_buffers.Count, _buffers.Select(b => b.VertexBufferObject).ToArray());
+            _buffers.Clear();
             _vba = new SharpGL.VertexBuffers.VertexBufferArray();
             _vba.Create(gl);
             _vba.Bind(gl);
@@ -376,6 +381,7 @@ namespace telnovel.ui.controls {
 
             SharpGL.VertexBuffers.VertexBuffer vb = new SharpGL.VertexBuffers.VertexBuffer();
             vb.Create(gl);
+            _buffers.Add(vb);
             vb.Bind(gl);
             // Locations 0 and 1 here must match the position and normal attribute slots in the
             // outfall shaders.
@@ -383,6 +389,7 @@ namespace telnovel.ui.controls {
 
             SharpGL.VertexBuffers.VertexBuffer nb = new SharpGL.VertexBuffers.VertexBuffer();
             nb.Create(gl);
+            _buffers.Add(nb);
             nb.Bind(gl);
             nb.SetData(gl, 1, normals.SelectMany(v => v.to_array()).ToArray(), false, 3);
 

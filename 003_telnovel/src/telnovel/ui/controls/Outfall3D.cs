@@ -26,6 +26,7 @@ namespace telnovel.ui.controls
         OpenGL gl = null;
         const int slice = 32;
         bool _requirevboregen = false;
+        List<SharpGL.VertexBuffers.VertexBuffer> _buffers = new List<SharpGL.VertexBuffers.VertexBuffer>();
 
         public vec3 focuspos;
 
@@ -48,7 +49,8 @@ namespace telnovel.ui.controls
                     _nozzledict.Add(i as telnovel.datamodel.Nozzle, nz);
                 }
             }
-            this._outfall.OutFallItems.CollectionChanged += OutFallItems_CollectionChanged;
+            // A weak subscription: the model's collection does not keep a discarded view alive.
+            System.Collections.Specialized.CollectionChangedEventManager.AddHandler(this._outfall.OutFallItems, OutFallItems_CollectionChanged);
             // One-way bindings copy the model's dimensions into these dependency properties. Every
             // change then reaches RegenerateVBO through the property callbacks.
             var b = new System.Windows.Data.Binding("Length");
@@ -89,8 +91,8 @@ namespace telnovel.ui.controls
             }
         }
         /// <summary>
-        /// Detaches from the model collection so the model's event no longer references this
-        /// object.
+        /// Detaches from the model collection. The weak subscription made in the constructor is
+        /// dropped by its manager once this object is collected.
         /// </summary>
         ~Outfall3D()
         {
@@ -150,11 +152,17 @@ namespace telnovel.ui.controls
         /// <summary>
         /// Mirrors item additions and removals into the 3D dictionaries. Dictionary.Add throws if
         /// the same model item is added twice. A removed item that was never tracked is ignored.
+        /// A clear (Reset) empties them; a move changes neither.
         /// </summary>
         private void OutFallItems_CollectionChanged(object sender, 
             System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            if (e.NewItems != null)
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                _riserdict.Clear();
+                _nozzledict.Clear();
+            }
+            if (e.NewItems != null && e.Action != System.Collections.Specialized.NotifyCollectionChangedAction.Move)
             {
                 foreach (var i in e.NewItems)
                 {
@@ -170,7 +178,7 @@ namespace telnovel.ui.controls
                     }
                 }
             }
-            if (e.OldItems != null)
+            if (e.OldItems != null && e.Action != System.Collections.Specialized.NotifyCollectionChangedAction.Move)
             {
                 foreach (var i in e.OldItems)
                 {
@@ -297,6 +305,8 @@ namespace telnovel.ui.controls
 
         public void RegenerateVBO()
         {
+            // Geometry is built only when a GL context exists.
+            if (gl == null) return;
             // While the control suppresses regeneration, the rebuild is only flagged.
             // RecurseRebuildVBOs performs it later, so several property changes collapse into one
             // rebuild.
@@ -306,12 +316,14 @@ namespace telnovel.ui.controls
                 return;
             }
             _requirevboregen = false;
-            // The previous vertex array is deleted before a new one is created, so repeated
-            // dimension changes do not pile up GL objects.
+            // The previous vertex array and its buffers are deleted before new ones are created,
+            // so repeated dimension changes do not pile up GL objects.
             if(_vba != null)
             {
                 _vba.Delete(gl);
             }
+            gl.DeleteBuffers(_buffers.Count, _buffers.Select(b => b.VertexBufferObject).ToArray());
+            _buffers.Clear();
             _vba = new VertexBufferArray();
             _vba.Create(gl);
             _vba.Bind(gl);
@@ -356,6 +368,7 @@ namespace telnovel.ui.controls
 
                 var buffer = new SharpGL.VertexBuffers.VertexBuffer();
                 buffer.Create(gl);
+                _buffers.Add(buffer);
                 buffer.Bind(gl);
                 // Attribute 0 carries positions and attribute 1 carries normals. The outfall
                 // shaders are expected to read them in this order.
@@ -363,6 +376,7 @@ namespace telnovel.ui.controls
 
                 buffer = new SharpGL.VertexBuffers.VertexBuffer ();
                 buffer.Create(gl);
+                _buffers.Add(buffer);
                 buffer.Bind(gl);
                 buffer.SetData(gl, 1, nn.SelectMany(s => s.to_array()).ToArray(), false, 3);
             }
@@ -442,12 +456,14 @@ namespace telnovel.ui.controls
 
                 var buffer = new SharpGL.VertexBuffers.VertexBuffer();
                 buffer.Create(gl);
+                _buffers.Add(buffer);
                 buffer.Bind(gl);
                 buffer.SetData(gl, 0, pp.SelectMany(s => s.to_array()).ToArray(), false, 3);
 
 
                 buffer = new SharpGL.VertexBuffers.VertexBuffer();
                 buffer.Create(gl);
+                _buffers.Add(buffer);
                 buffer.Bind(gl);
                 buffer.SetData(gl, 1, nn.SelectMany(s => s.to_array()).ToArray(), false, 3);
             }

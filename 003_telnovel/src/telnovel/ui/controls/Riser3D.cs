@@ -32,6 +32,7 @@ namespace telnovel.ui.controls
         /// </summary>
         private const int slice = 32;
         private Boolean _requirevboregen = false;
+        private List<VertexBuffer> _buffers = new List<VertexBuffer>();
 
 
         /// <summary>
@@ -50,7 +51,8 @@ namespace telnovel.ui.controls
                 // Add throws if the same Nozzle appears twice in the collection.
                 _nozzledict.Add(n, nn);
             }
-            _riser.Nozzles.CollectionChanged += Nozzles_CollectionChanged;
+            // A weak subscription: the model's collection does not keep a discarded view alive.
+            CollectionChangedEventManager.AddHandler(_riser.Nozzles, Nozzles_CollectionChanged);
 
             var bd = new System.Windows.Data.Binding("Radius0");
             bd.Source = r;
@@ -72,8 +74,7 @@ namespace telnovel.ui.controls
             bd.Mode = System.Windows.Data.BindingMode.OneWay;
             BindingOperations.SetBinding(this, DistanceProperty, bd);
 
-            // Without a GL context no mesh is built and Render draws nothing for this riser. The
-            // property callbacks above still attempt a rebuild.
+            // Without a GL context no mesh is built and Render draws nothing for this riser.
             if (gl != null)
                 RegenerateVBO();
         }
@@ -176,11 +177,16 @@ namespace telnovel.ui.controls
         }
 
         /// <summary>
-        /// A Reset event carries no NewItems or OldItems, so the dictionary is left unchanged.
+        /// A Reset event carries no NewItems or OldItems: it empties the dictionary. A move
+        /// changes nothing.
         /// </summary>
         private void Nozzles_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.NewItems != null)
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                _nozzledict.Clear();
+            }
+            if (e.NewItems != null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (var n in e.NewItems)
                 {
@@ -188,7 +194,7 @@ namespace telnovel.ui.controls
                     _nozzledict.Add(n as Nozzle, n3d);
                 }
             }
-            if (e.OldItems != null)
+            if (e.OldItems != null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (var n in e.OldItems)
                 {
@@ -293,6 +299,8 @@ namespace telnovel.ui.controls
 
         public void RegenerateVBO()
         {
+            // Without a GL context no mesh is built.
+            if (gl == null) return;
             // While the control suppresses regeneration, the rebuild is only flagged;
             // RecurseRebuildVBOs performs it later.
             if (_vc.SuppressVBORegen) { _requirevboregen = true;  return; }
@@ -302,6 +310,8 @@ namespace telnovel.ui.controls
             {
                 _vba.Delete(gl);
             }
+            gl.DeleteBuffers(_buffers.Count, _buffers.Select(b => b.VertexBufferObject).ToArray());
+            _buffers.Clear();
 
             _vba = new VertexBufferArray();
             _vba.Create(gl);
@@ -369,6 +379,7 @@ namespace telnovel.ui.controls
 
             VertexBuffer vbo0 = new VertexBuffer();
             vbo0.Create(gl);
+            _buffers.Add(vbo0);
             vbo0.Bind(gl);
             // Attribute 0 holds positions and attribute 1 holds normals, each with 3 floats per
             // vertex. These slots must match the shader inputs.
@@ -376,6 +387,7 @@ namespace telnovel.ui.controls
 
             VertexBuffer vbo1 = new VertexBuffer();
             vbo1.Create(gl);
+            _buffers.Add(vbo1);
             vbo1.Bind(gl);
             vbo1.SetData(gl, 1, normals.SelectMany(v => v.to_array()).ToArray(), false, 3);
             _vba.Unbind(gl);

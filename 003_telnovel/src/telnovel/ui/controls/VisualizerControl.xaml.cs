@@ -63,6 +63,7 @@ namespace telnovel.ui.controls
         VertexBufferArray clipvba;
         int clipvertexcount;
         VertexBufferArray hovervba;
+        Dictionary<VertexBufferArray, uint[]> vbabuffers = new Dictionary<VertexBufferArray, uint[]>();
 
         /// <summary>
         /// Corners of the section region on the plane: 0 is (minx, miny), 0-&gt;1 runs along the
@@ -646,27 +647,43 @@ namespace telnovel.ui.controls
 
         private VertexBufferArray BuildVBA(VertexBufferArray old, List<vec3> pos, List<vec3> normals, List<vec2> conc)
         {
-            if (old != null) old.Delete(gl);
+            DeleteVBA(old);
             var vba = new VertexBufferArray();
             vba.Create(gl);
             vba.Bind(gl);
+            var buffers = new List<VertexBuffer>();
             var vb = new VertexBuffer();
             vb.Create(gl);
+            buffers.Add(vb);
             vb.Bind(gl);
             vb.SetData(gl, 0, pos.SelectMany(v => v.to_array()).ToArray(), false, 3);
             vb = new VertexBuffer();
             vb.Create(gl);
+            buffers.Add(vb);
             vb.Bind(gl);
             vb.SetData(gl, 1, normals.SelectMany(v => v.to_array()).ToArray(), false, 3);
             if (conc != null)
             {
                 vb = new VertexBuffer();
                 vb.Create(gl);
+                buffers.Add(vb);
                 vb.Bind(gl);
                 vb.SetData(gl, 2, conc.SelectMany(v => v.to_array()).ToArray(), false, 2);
             }
             vba.Unbind(gl);
+            vbabuffers[vba] = buffers.Select(b => b.VertexBufferObject).ToArray();
             return vba;
+        }
+
+        /// <summary>
+        /// Deletes a vertex array made by BuildVBA together with its buffers.
+        /// </summary>
+        private void DeleteVBA(VertexBufferArray vba)
+        {
+            if (vba == null) return;
+            vba.Delete(gl);
+            gl.DeleteBuffers(vbabuffers[vba].Length, vbabuffers[vba]);
+            vbabuffers.Remove(vba);
         }
 
         /// <summary>
@@ -686,7 +703,7 @@ namespace telnovel.ui.controls
         private void RegenerateHoverVBO()
         {
             vec3 p = (Application.Current as App).ClipplaneHoverPos;
-            if (hovervba != null) hovervba.Delete(gl);
+            DeleteVBA(hovervba);
             hovervba = null;
             if (gl != null && p.x < 1e10f)
             {
