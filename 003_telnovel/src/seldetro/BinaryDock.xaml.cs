@@ -205,12 +205,14 @@ namespace seldetro
             bool isup = false;
 
             // A null or empty TypeGuids list marks an inner node that splits; any guids make it a
-            // leaf that becomes one DockTab.
+            // leaf that becomes one DockTab. With no children either, it is an empty leaf and its
+            // grid stays empty.
             if (desc.TypeGuids == null) isup = true;
             else if (desc.TypeGuids.Count == 0) isup = true;
 
             if (isup == true)
             {
+                if (desc.Child0 == null && desc.Child1 == null) return;
                 // Horizontal orientation places children side by side, so it uses SplitVertically
                 // with columns, the inverse of the method names.
                 if (desc.Orientation == DockOrientation.Horizontal)
@@ -334,9 +336,11 @@ namespace seldetro
             this.dock.RowDefinitions.Clear();
             this.dock.ColumnDefinitions.Clear();
             this.dock.Children.Clear();
-            // Clears the shared DockTabs list as well, so tabs belonging to any other dock are
-            // dropped from it too.
-            DockTab.DockTabs.Clear();
+            // Only this dock's tabs leave the shared DockTabs list.
+            foreach (DockTab tab in this.LocalTabs)
+            {
+                DockTab.DockTabs.Remove(tab);
+            }
             this.LocalTabs.Clear();
         }
         /// <summary>

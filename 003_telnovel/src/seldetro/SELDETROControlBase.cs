@@ -100,15 +100,15 @@ namespace seldetro
 
         public static void RegisterRunningFusionControlInstance(Guid id, SELDETROControlBase controlinstance)
         {
-            // A different instance under this Guid is dropped first, so Add does not hit a
-            // duplicate key. Registering the same instance twice still reaches Add and throws.
+            // A different instance under this Guid is dropped first; registering the same instance
+            // again leaves the entry as it was.
             if (GetRunningInstanceOfGuid(id) != controlinstance)
             {
                 UnregisterRunningFusionControlInstance(id);
             }
             // MainWindow must be a SELDETROWindow. Otherwise the as-cast gives null and the
             // notification throws.
-            RunningControlInstance.Add(id, controlinstance);
+            RunningControlInstance[id] = controlinstance;
             (Application.Current.MainWindow as SELDETROWindow).NotifyPropertyChanged("ControlMenuItemIsCheckedTrigger");
         }
 
@@ -133,7 +133,7 @@ namespace seldetro
             {
                 UnregisterFloatingSingletonControlInstance(id);
             }
-            FloatingSingletonControlInstance.Add(id, controlinstance);
+            FloatingSingletonControlInstance[id] = controlinstance;
         }
 
         public static void UnregisterFloatingSingletonControlInstance(Guid id)

@@ -325,9 +325,11 @@ namespace seldetro
         void dock_DockEmptied()
         {
             Close();
-            SELDETROWindow.auxwindows.Remove(this);
+            // Window_Closed has already removed this window and raised the event, unless the
+            // close did not happen.
+            bool wasopen = SELDETROWindow.auxwindows.Remove(this);
 
-            if (AuxWindowDestroyedEvent != null)
+            if (wasopen && AuxWindowDestroyedEvent != null)
             {
                 AuxWindowDestroyedEvent(this, this);
             }

@@ -211,7 +211,8 @@ namespace seldetro
         private void myself_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
             // Dragging past the opposite edge makes Width or Height negative, which WPF rejects
-            // with an exception; the empty catch ends that step without applying the rest.
+            // with an exception; the empty catch ends that step without applying the rest. The
+            // size is set before the position, so a rejected size leaves the panel where it was.
             try
             {
                 System.Windows.Point newpos = PointToScreen(e.GetPosition(this));
@@ -222,8 +223,8 @@ namespace seldetro
                 }
                 if (sizel || sizesw || sizenw)
                 {
-                    Canvas.SetLeft(this, origpos.X + newpos.X - mousepos.X);
                     Width = origsize.Width - newpos.X + mousepos.X;
+                    Canvas.SetLeft(this, origpos.X + newpos.X - mousepos.X);
                 }
                 if (sizer || sizese || sizene)
                 {
@@ -231,8 +232,8 @@ namespace seldetro
                 }
                 if (sizet || sizene || sizenw)
                 {
-                    Canvas.SetTop(this, origpos.Y + newpos.Y - mousepos.Y);
                     Height = origsize.Height - newpos.Y + mousepos.Y;
+                    Canvas.SetTop(this, origpos.Y + newpos.Y - mousepos.Y);
                 }
                 if (sizeb || sizesw || sizese)
                 {

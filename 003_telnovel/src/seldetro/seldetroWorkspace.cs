@@ -172,7 +172,7 @@ namespace seldetro
                 }
 
                 selectedworkspace = value;
-                this.NotifyPropertyChanged("SelectWorkspace");
+                this.NotifyPropertyChanged("SelectedWorkspace");
 
                 // Menu items compare NameLabel against SelectedWorkspace through
                 // WorkspaceIsselectedConverter. Raising NameLabel on every workspace makes each

@@ -411,6 +411,7 @@ namespace telnovel.ui
                 foreach (var dir in dirs)
                 {
                     String createDir = dir.Key.Replace(TutorialPath, AppTutorialPath);
+                    Directory.CreateDirectory(createDir);
                     // copy files to sub folder
 
                     foreach (string s in dir)

@@ -19,8 +19,8 @@ namespace telnovel.ui
             string progID, string description, string icon, string application)
         {
             // Writes the default value of the extension key even when progID is null or empty.
-            Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(extension).
-                SetValue("", progID);
+            using (RegistryKey extkey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(extension))
+                extkey.SetValue("", progID);
 
             // The program key is only created for a non-empty progID, and each of the other values
             // is only written when supplied.
@@ -30,10 +30,11 @@ namespace telnovel.ui
                     if (description != null)
                         key.SetValue("", description);
                     if (icon != null)
-                        key.CreateSubKey("DefaultIcon").SetValue("", ToShortPathName(icon));
+                        using (RegistryKey iconkey = key.CreateSubKey("DefaultIcon"))
+                            iconkey.SetValue("", ToShortPathName(icon));
                     if (application != null)
-                        key.CreateSubKey(@"Shell\Open\Command").SetValue("",
-                            ToShortPathName(application) + " \"%1\"");
+                        using (RegistryKey commandkey = key.CreateSubKey(@"Shell\Open\Command"))
+                            commandkey.SetValue("", ToShortPathName(application) + " \"%1\"");
                 }
         }
 
@@ -60,7 +61,8 @@ namespace telnovel.ui
         public static bool IsAssociated(string extension)
         {
             // Only checks that the extension key exists, not which program it points to.
-            return Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(extension, false) != null;
+            using (RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(extension, false))
+                return key != null;
         }
         #endregion
     }

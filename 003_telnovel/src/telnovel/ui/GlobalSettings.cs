@@ -95,8 +95,9 @@ namespace telnovel.ui
                 {
                     // A malformed file is ignored, but a file that fails after the list is
                     // assigned leaves a partial dictionary; a duplicate key in the file throws
-                    // from Add and stops there.
+                    // from Add and stops there. Entries from before the load are dropped.
                     settinglist = (List<Setting>)xs.Deserialize(r);
+                    settings.Clear();
                     foreach (Setting setting in settinglist)
                     {
                         settings.Add(setting.key, setting);

@@ -45,13 +45,13 @@ namespace telnovel.ui {
 
 
         /// <summary>
-        /// Rolls back only the keys whose value differs from the snapshot, compared without regard
-        /// to case, so edits the bindings made while the dialog was open are undone. Keys added
-        /// after the snapshot are left in place.
+        /// Rolls back only the keys whose value differs from the snapshot, so edits the bindings
+        /// made while the dialog was open are undone. Keys added after the snapshot are left in
+        /// place.
         /// </summary>
         private void Cancel_Click(object sender, RoutedEventArgs e) {
             foreach (Setting st in settingsbackup.settinglist) {
-                if (App.Global.GetSetting(st.key).ToLower() != st.value.ToLower()) {
+                if (App.Global.GetSetting(st.key) != st.value) {
                     App.Global.AddSetting(st.key, st.value);
                 }
             }

@@ -124,11 +124,11 @@ namespace telnovel.ui.controls
                     var jet = app.SelectedJet;
                     this.ClipplaneType = ClipplaneType.Normal;
                     app.ClipplaneType = ClipplaneType.Normal;
-                    // Neighbour indices wrap around: disc 0 takes the last disc as its
-                    // predecessor, and the last disc takes disc 0 as its successor.
-                    var prevdisc = jet.JetDiscs[(app.SelectedDiscNum - 1 + jet.JetDiscs.Count) % jet.JetDiscs.Count];
+                    // The jet is open: the first and last discs take themselves as their missing
+                    // neighbour.
+                    var prevdisc = jet.JetDiscs[Math.Max(app.SelectedDiscNum - 1, 0)];
                     var curdisc = jet.JetDiscs[app.SelectedDiscNum];
-                    var nextdisc = jet.JetDiscs[(app.SelectedDiscNum + 1) % jet.JetDiscs.Count];
+                    var nextdisc = jet.JetDiscs[Math.Min(app.SelectedDiscNum + 1, jet.JetDiscs.Count - 1)];
                     var prevpt = new vec3((float)prevdisc.CenterX, (float)prevdisc.CenterY, (float)prevdisc.CenterZ);
                     var curpt = new vec3((float)curdisc.CenterX, (float)curdisc.CenterY, (float)curdisc.CenterZ);
                     var nextpt = new vec3((float)nextdisc.CenterX, (float)nextdisc.CenterY, (float)nextdisc.CenterZ);

@@ -492,7 +492,7 @@ namespace telnovel.ui.controls
                 if (i == 0) border.HorizontalAlignment = HorizontalAlignment.Left;
                 else border.HorizontalAlignment = HorizontalAlignment.Right;
                 border.BorderBrush = Brushes.White;
-                if (i == 0 || i == linecount - 1) border.BorderThickness = new Thickness(0);
+                if (i == 0 || i == linecount) border.BorderThickness = new Thickness(0);
                 else border.BorderThickness = new Thickness(0, 0, 1, 0);
                 if (i == 0) border.SetValue(Grid.ColumnProperty, 0);
                 else border.SetValue(Grid.ColumnProperty, i - 1);
@@ -500,7 +500,7 @@ namespace telnovel.ui.controls
 
                 TextBlock tb = new TextBlock();
                 tb.Text = (start + step * i).ToString(numformat);
-                if (i > 0 && i < linecount - 1)
+                if (i > 0 && i < linecount)
                 {
                     // With right alignment, the negative right margin lets an interior label
                     // extend 10 pixels past its column edge toward the divider.

@@ -12,9 +12,8 @@ namespace telnovel.ui.controls {
         public static StrataDepthMarginConverter Instance => instance;
 
         public object Convert(object[] values, System.Type targetType, object parameter, CultureInfo culture) {
-            // Only the height slot is checked for UnsetValue; the depth and range slots are cast
-            // directly and throw if they are unset or not doubles.
-            if (values[2] == DependencyProperty.UnsetValue) {
+            // Until all three sources are set the band gets no offset.
+            if (values[0] == DependencyProperty.UnsetValue || values[1] == DependencyProperty.UnsetValue || values[2] == DependencyProperty.UnsetValue) {
                 return default(Thickness);
             }
 

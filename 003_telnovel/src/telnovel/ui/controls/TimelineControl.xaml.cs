@@ -96,10 +96,15 @@ namespace telnovel.ui.controls
         public void SetAmbientCondition(AmbientCondition ac)
         {
             NotifyPropertyChanged("AmbientCondition");
-            // Every time a new AmbientCondition arrives, the selection resets to its first point.
+            // Every time a new AmbientCondition arrives, the selection resets to its first point,
+            // or to none when it has no points.
             if (AmbientCondition != null && AmbientCondition.Ambients.Count > 0)
             {
                 SelectedAmbient = AmbientCondition.Ambients[0];
+            }
+            else
+            {
+                SelectedAmbient = null;
             }
             RedrawTicks();
         }

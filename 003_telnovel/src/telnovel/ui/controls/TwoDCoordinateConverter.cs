@@ -20,8 +20,9 @@ namespace telnovel.ui.controls
             double x = (double)values[0];
             double y = (double)values[1];
 
-            // "0.0##" keeps one to three decimals, so 12 gives "12.0" and 3.14159 gives "3.142".
-            return x.ToString("0.0##") + ", " + y.ToString("0.0##");
+            // "0.0##" keeps one to three decimals, so 12 gives "12.0" and 3.14159 gives "3.142". The
+            // decimal point is always a dot, since the comma separates the two numbers.
+            return x.ToString("0.0##", CultureInfo.InvariantCulture) + ", " + y.ToString("0.0##", CultureInfo.InvariantCulture);
         }
 
         public object[] ConvertBack(object value, System.Type[] targetTypes, object parameter, CultureInfo culture)
@@ -35,8 +36,8 @@ namespace telnovel.ui.controls
             }
             try
             {
-                double x = double.Parse(array[0]);
-                double y = double.Parse(array[1]);
+                double x = double.Parse(array[0], CultureInfo.InvariantCulture);
+                double y = double.Parse(array[1], CultureInfo.InvariantCulture);
                 return new object[] { x, y };
             }
             catch
