@@ -91,8 +91,8 @@ namespace telnovel.ui.controls
             }
         }
         /// <summary>
-        /// Detaches from the model collection. The weak subscription made in the constructor is
-        /// dropped by its manager once this object is collected.
+        /// The constructor subscribes through CollectionChangedEventManager, so this removal finds
+        /// no handler; the manager drops the weak entry once this object is collected.
         /// </summary>
         ~Outfall3D()
         {
