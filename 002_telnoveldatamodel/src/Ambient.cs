@@ -110,9 +110,7 @@ namespace telnovel.datamodel
                 int hours   = (int)Math.Floor(t.TotalMinutes) / 60;
                 int minutes = (int)Math.Floor(t.TotalMinutes) % 60;
 
-                string s = hours.ToString("00") +":" + minutes.ToString("00");
-
-                return s;
+                return hours.ToString("00") +":" + minutes.ToString("00");
             
             }
             set { }
@@ -151,7 +149,7 @@ namespace telnovel.datamodel
             get { return _refresh; }
             // The assigned value is ignored; a random number is stored so every set is a new
             // value.
-            set { _refresh = (int) rand.Next();  NotifyPropertyChanged("Refresh"); }
+            set { _refresh = rand.Next();  NotifyPropertyChanged("Refresh"); }
         }
 
         public void NotifyRefresh()

@@ -27,7 +27,7 @@ namespace telnovel.datamodel
 
          string _suspendtext;
          string _caseno;
-         double _tocatlQ;
+         double _totalQ;
          double _Qj;
          int _portno;
          double _Mj;
@@ -70,7 +70,7 @@ namespace telnovel.datamodel
          public string CASENO { get { return _caseno; } set { _caseno = value; } }
 
          //Total Flow in m3/s
-         public double TotalQ { get { return _tocatlQ; } set { _tocatlQ = value; } }
+         public double TotalQ { get { return _totalQ; } set { _totalQ = value; } }
 
          public double Qj { get { return _Qj; } set { _Qj = value; } }
 

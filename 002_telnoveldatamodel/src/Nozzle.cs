@@ -175,14 +175,14 @@ namespace telnovel.datamodel
         public void WriteUdfFile(System.IO.StreamWriter sw, Outfall of, Ambient a, Riser optionalRiser = null, bool optContMode = false)
         {
 
-            string str = of.Name;
+            string title = of.Name;
 
             if (optionalRiser != null)
             {
-                str += "-" + optionalRiser.Name;
+                title += "-" + optionalRiser.Name;
             }
 
-            sw.WriteLine(str + "-" + this.Name);
+            sw.WriteLine(title + "-" + this.Name);
 
             // The final flag is 1 in continuous mode and 0 otherwise.
             sw.WriteLine("0 0 1      0 0 0 0 0  0 0 0 0 " + (optContMode ? 1 : 0));
@@ -198,8 +198,7 @@ namespace telnovel.datamodel
                 if (prof != null)
                 {
                     speedsum += prof.Speed;
-                    string str2 = string.Format(CultureInfo.InvariantCulture, "{0:0.000000}     {1:0.000000}     {2:0.000000}     {3:0.000000}", prof.Depth, prof.Density, prof.Temperature, prof.Speed);
-                    currentpart.Add(str2);
+                    currentpart.Add(string.Format(CultureInfo.InvariantCulture, "{0:0.000000}     {1:0.000000}     {2:0.000000}     {3:0.000000}", prof.Depth, prof.Density, prof.Temperature, prof.Speed));
                 }
             }
             if (currentpart.Count > 0)
@@ -212,14 +211,10 @@ namespace telnovel.datamodel
             // gives 45 - 60 = -15.
             sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0.000000} {1:0.000000} {2:0.000000}", speedsum, HAngle - (90 - a.Direction), 999));
 
-            string str3 = "0.0 2 3    200        0 0 0. 0.5 0. -1. 1. .1  {0:0} {1:0}";
-
-            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, str3, 1500, 100));
-
-            string str4 = "{0:0} {1:0.000000} {2:0.000000}";
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "0.0 2 3    200        0 0 0. 0.5 0. -1. 1. .1  {0:0} {1:0}", 1500, 100));
 
             // The layer count written here matches the number of layer lines that follow.
-            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, str4, currentpart.Count, of.Density, of.Temperature));
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0} {1:0.000000} {2:0.000000}", currentpart.Count, of.Density, of.Temperature));
 
             foreach (string s in currentpart)
             {

@@ -35,7 +35,7 @@ namespace telnovel.datamodel
         public ObservableCollection<OutFallItem> OutFallItems
         {
             get { return _outFallItems; }
-            set { _outFallItems = value; NotifyPropertyChanged("OutFallItems"); ;}
+            set { _outFallItems = value; NotifyPropertyChanged("OutFallItems"); }
         }
 
         string _name;

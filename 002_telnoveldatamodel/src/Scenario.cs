@@ -284,7 +284,7 @@ namespace telnovel.datamodel
         /// <summary>
         /// Reads two files: the summary file holds one parameter block per jet, keyed by its TITLE,
         /// and the vis data file holds the disc rows per jet. selectedAmbientIndex and
-        /// isSelectedTimeInstanceJet are not used in the shown body.
+        /// isSelectedTimeInstanceJet are not used.
         /// </summary>
         public void ReadVISData(string visdatafile, string suspendfile, int selectedAmbientIndex = 0, bool isSelectedTimeInstanceJet = false, int maxTimeSteps = int.MaxValue) 
         {   
@@ -596,7 +596,7 @@ namespace telnovel.datamodel
                 
         }
 
-        public void RecusiveSetJetIndex(int selectAmbientIndex)
+        public void RecursiveSetJetIndex(int selectAmbientIndex)
         {
             foreach (Outfall o in Outfalls)
             {
@@ -788,7 +788,7 @@ namespace telnovel.datamodel
             return null;
         }
 
-        public double GetSizeEsitmate()
+        public double GetSizeEstimate()
         {
             if (Outfalls.Count == 0)
             {
@@ -807,12 +807,11 @@ namespace telnovel.datamodel
         // Checks if the any of the qmbient conditions have the same name - if so return true
         public bool DoesAmbientConditionNameExist(string name)
         {
-            bool nameexists = false;
             foreach(AmbientCondition a in AmbientConditions)
             {
                 if(a.Name == name) return true;
             }
-            return nameexists;
+            return false;
         }
     }
 }

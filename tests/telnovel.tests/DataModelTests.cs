@@ -148,7 +148,7 @@ namespace telnovel.tests
             {
                 CultureInfo.CurrentCulture = culture;
             }
-            s.RecusiveSetJetIndex(0);
+            s.RecursiveSetJetIndex(0);
 
             Riser r = (Riser)s.Outfalls[0].OutFallItems[0];
             Jet j1 = r.Nozzles[0].Jet;

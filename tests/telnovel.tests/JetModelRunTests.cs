@@ -41,7 +41,7 @@ namespace telnovel.tests
                 }
                 s.ReadVISData(Path.Combine(folder, "VISDATA"), Path.Combine(folder, "SUSPEND"), 0, false, s.MaxTimeStep);
             }
-            s.RecusiveSetJetIndex(1);
+            s.RecursiveSetJetIndex(1);
 
             Nozzle[] nozzles = r.Nozzles.Append((Nozzle)o.OutFallItems[1]).ToArray();
             foreach (Nozzle n in nozzles)

@@ -75,7 +75,7 @@ namespace telnovel.ui
             set {
                 _ambientindex = value;
                 if (_thescenario != null)
-                    _thescenario.RecusiveSetJetIndex(value);                    
+                    _thescenario.RecursiveSetJetIndex(value);                    
                 NotifyPropertyChanged("AmbientIndex");
                 NotifyPropertyChanged("AmbientTimeInstanceString"); }
         }

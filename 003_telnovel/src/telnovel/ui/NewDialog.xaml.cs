@@ -393,7 +393,7 @@ namespace telnovel.ui
 									   System.Windows.MessageBoxImage.Error);
 				}
 
-				app.TheScenario.RecusiveSetJetIndex(
+				app.TheScenario.RecursiveSetJetIndex(
 										app.AmbientIndex);
 
 				/* After adding a VBO management function, preparing for

@@ -642,7 +642,7 @@ namespace telnovel.ui.controls {
 
 
             // mark as finished simulation
-            mainApp.TheScenario.RecusiveSetJetIndex(mainApp.AmbientIndex);
+            mainApp.TheScenario.RecursiveSetJetIndex(mainApp.AmbientIndex);
 
             // Besides the jets, both clip-plane buffers are regenerated after a run.
             if (vc != null) { vc.SuppressVBORegen = false; vc.RecurseRebuildVBOs(); vc.RegenerateSurfaceClipplaneVBO(); vc.RegenerateClipplaneVBO(); }
