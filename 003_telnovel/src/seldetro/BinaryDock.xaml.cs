@@ -96,11 +96,11 @@ namespace seldetro
             GridSplitter splitter = null;
             // Takes the first splitter found; a split grid holds exactly one, as SplitHorizontally
             // and SplitVertically each add a single splitter.
-            foreach (var child2 in parent.Children)
+            foreach (var element in parent.Children)
             {
-                if (child2 is GridSplitter)
+                if (element is GridSplitter)
                 {
-                    splitter = child2 as GridSplitter;
+                    splitter = element as GridSplitter;
                     break;
                 }
             }
@@ -202,15 +202,15 @@ namespace seldetro
         {
             if (desc == null) return;
 
-            bool isup = false;
+            bool issplit = false;
 
             // A null or empty TypeGuids list marks an inner node that splits; any guids make it a
             // leaf that becomes one DockTab. With no children either, it is an empty leaf and its
             // grid stays empty.
-            if (desc.TypeGuids == null) isup = true;
-            else if (desc.TypeGuids.Count == 0) isup = true;
+            if (desc.TypeGuids == null) issplit = true;
+            else if (desc.TypeGuids.Count == 0) issplit = true;
 
-            if (isup == true)
+            if (issplit == true)
             {
                 if (desc.Child0 == null && desc.Child1 == null) return;
                 // Horizontal orientation places children side by side, so it uses SplitVertically
@@ -394,111 +394,5 @@ namespace seldetro
         public BinaryDockNode Child0 { get; set; }
         public BinaryDockNode Child1 { get; set; }
         public WindowPosition WindowPosition { get { return winpos; } set { winpos = value; } }
-    }
-
-    public partial class CaptionButtons : UserControl
-    {
-        public delegate void MinimizeButtonClickedHandler();
-        public delegate void MaximizeButtonClickedHandler();
-        public delegate void CloseButtonClickedHandler();
-
-        public event MinimizeButtonClickedHandler OnMinimizeButtonClicked;
-        public event MaximizeButtonClickedHandler OnMaximizeButtonClicked;
-        public event CloseButtonClickedHandler OnCloseButtonClicked;
-
-        private Window _parent;
-
-        /// <summary>
-        /// The Tag strings appear to be corner radii consumed by a style; MinClose keeps Max hidden
-        /// but laid out, so spacing stays the same.
-        /// </summary>
-        public string Configuration { get { return configuration; } set { 
-            configuration = value;
-            switch (configuration)
-            {
-                case "Full":
-                    MinButton.Tag = "0 0 0 4";
-                    MinButton.BorderThickness = new Thickness(1, 1, 0, 1);
-                    MaxButton.Tag = "0 0 0 0";
-                    MaxButton.BorderThickness = new Thickness(1, 1, 0, 1);
-                    CloseButton.Tag = "0 0 4 0";
-                    CloseButton.BorderThickness = new Thickness(1, 1, 1, 1);
-
-                    MinButton.Visibility = System.Windows.Visibility.Visible;
-                    MaxButton.Visibility = System.Windows.Visibility.Visible;
-                    CloseButton.Visibility = System.Windows.Visibility.Visible;
-                    break;
-                case "MinClose":
-                    MinButton.Tag = "0 0 0 4";
-                    MinButton.BorderThickness = new Thickness(1, 1, 0, 1);
-                    MaxButton.Tag = "0 0 0 0";
-                    MaxButton.BorderThickness = new Thickness(1, 1, 0, 1);
-                    CloseButton.Tag = "0 0 4 0";
-                    CloseButton.BorderThickness = new Thickness(1, 1, 1, 1);
-
-                    MinButton.Visibility = System.Windows.Visibility.Visible;
-                    MaxButton.Visibility = System.Windows.Visibility.Hidden;
-                    CloseButton.Visibility = System.Windows.Visibility.Visible;
-                    break;
-                case "Close":
-                    MinButton.Tag = "0 0 0 4";
-                    MinButton.BorderThickness = new Thickness(1, 1, 0, 1);
-                    MaxButton.Tag = "0 0 0 0";
-                    MaxButton.BorderThickness = new Thickness(1, 1, 0, 1);
-                    CloseButton.Tag = "0 0 4 4";
-                    CloseButton.BorderThickness = new Thickness(1, 1, 1, 1);
-
-                    MinButton.Visibility = System.Windows.Visibility.Hidden;
-                    MaxButton.Visibility = System.Windows.Visibility.Hidden;
-                    CloseButton.Visibility = System.Windows.Visibility.Visible;
-                    break;
-                // None only hides the buttons and leaves their Tag and border values as they were.
-                case "None":
-                    MinButton.Visibility = System.Windows.Visibility.Hidden;
-                    MaxButton.Visibility = System.Windows.Visibility.Hidden;
-                    CloseButton.Visibility = System.Windows.Visibility.Hidden;
-                    break;                  
-            }
-        } } 
-
-        public string configuration = "Full";
-
-
-        public CaptionButtons()
-        {
-            this.InitializeComponent();
-            this.Loaded += new RoutedEventHandler(CaptionButtonsLoaded);
-        }
-
-        private void CaptionButtonsLoaded(object sender, RoutedEventArgs e)
-        {
-            // The host window is only known once loaded; before that _parent is null.
-            _parent = Window.GetWindow(this);
-        }
-
-        private void MinimizeButtonClick(object sender, RoutedEventArgs e)
-        {
-            if (OnMinimizeButtonClicked != null)
-            {
-                OnMinimizeButtonClicked();
-            }
-        }
-
-
-        private void CloseButtonClick(object sender, RoutedEventArgs e)
-        {
-            if (OnCloseButtonClicked != null)
-            {
-                OnCloseButtonClicked();
-            }
-        }
-
-        private void MaximizeButtonClick(object sender, RoutedEventArgs e)
-        {
-            if (OnMaximizeButtonClicked != null)
-            {
-                OnMaximizeButtonClicked();
-            }
-        }
     }
 }

@@ -176,30 +176,30 @@ namespace seldetro
             // Row 0 is 35 pixels and holds the ContentPlaceHolder content. Row 1 takes the
             // remaining height and holds the border with the dock. The content control gets no
             // Grid.Row, so it sits in row 0.
-            Grid uxfwin = new Grid();
-            Content = uxfwin;
+            Grid rootgrid = new Grid();
+            Content = rootgrid;
             RowDefinition row;
 
             row = new RowDefinition();
             row.Height = new GridLength(35);
-            uxfwin.RowDefinitions.Add(row);
+            rootgrid.RowDefinitions.Add(row);
 
             row = new RowDefinition();
             row.Height = new GridLength(1, GridUnitType.Star);
-            uxfwin.RowDefinitions.Add(row);
+            rootgrid.RowDefinitions.Add(row);
 
             contents = new ContentControl();
             contents.Margin = new System.Windows.Thickness(0, 0, 0, 0);
             Binding bind = new Binding("ContentPlaceHolder");
             bind.Source = this;
             contents.SetBinding(ContentControl.ContentProperty, bind);
-            uxfwin.Children.Add(contents);
+            rootgrid.Children.Add(contents);
 
             Border mainboarder = new Border();
             mainboarder.BorderThickness = new System.Windows.Thickness(0, 0, 0, 0);
             mainboarder.Margin = new System.Windows.Thickness(2, 0, 2, 2);
             mainboarder.Background = (Brush)Application.Current.Resources["SELDETRODockBackgroundBrush"];
-            uxfwin.Children.Add(mainboarder);
+            rootgrid.Children.Add(mainboarder);
             Grid.SetRow(mainboarder, 1);
 
             Grid dockwindow = new Grid();
@@ -345,8 +345,6 @@ namespace seldetro
         {
             if (e.Data.GetData(typeof(DragTabData)) != null)
             {
-                Point pos = e.GetPosition(this);
-
                 DragTabData dragdata = e.Data.GetData(typeof(DragTabData)) as DragTabData;
 
                 SELDETROControlBase uxfc = dragdata.Item.Content as SELDETROControlBase;
@@ -356,7 +354,7 @@ namespace seldetro
                 int tabheight = (int)uxfc.ActualHeight;
 
                 RenderTargetBitmap rtb = new RenderTargetBitmap(tabwidth, tabheight, 96, 96, PixelFormats.Pbgra32);
-                rtb.Render(dragdata.Item.Content as SELDETROControlBase);
+                rtb.Render(uxfc);
 
                 TabItem ti = new TabItem();
                 ti.Header = dragdata.Item.Header;
@@ -376,7 +374,7 @@ namespace seldetro
                 }
                 SELDETROWindow uxfwinrender = ConstructAuxWindow();
 
-                Point dockinscreenpos = e.GetPosition(dragdata.Container as IInputElement);
+                Point dockinscreenpos = e.GetPosition(dragdata.Container);
                 Point screenpos = dragdata.Container.PointToScreen(dockinscreenpos);
 
                 // The render window is shown at the origin with zero size, then measured and
@@ -413,7 +411,7 @@ namespace seldetro
 
                 // Offset so the cursor sits near the preview's top-left corner: 20 pixels right
                 // and 15 down from the window's origin.
-                FloatWindow fw = new FloatWindow() { Content = windowimg, Width = tabwidth + 22, Height = tabheight + 30, Left = screenpos.X - 20, Top = screenpos.Y - 15};
+                FloatWindow fw = new FloatWindow() { Content = windowimg, Width = windowwidth, Height = windowheight, Left = screenpos.X - 20, Top = screenpos.Y - 15};
                 fw.Show();
                 // The handle exists only after Show. Making the preview click-through lets mouse
                 // input reach the windows beneath it.
@@ -469,9 +467,8 @@ namespace seldetro
             // create a new Window (SELDETROWindow) to hold an Aux Dock, and ultimately dropped controls
             SELDETROWindow uxfwin = ConstructAuxWindow();
 
-            Point pt = pos;
-            uxfwin.Left = pt.X - 20;
-            uxfwin.Top = pt.Y - 40;
+            uxfwin.Left = pos.X - 20;
+            uxfwin.Top = pos.Y - 40;
             uxfwin.Width = w;
             uxfwin.Height = h;
 

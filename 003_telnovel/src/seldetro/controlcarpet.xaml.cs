@@ -112,10 +112,10 @@ namespace seldetro
         /// Returns null when the control cannot be created; the error has already been shown, so
         /// callers only need to drop the panel.
         /// </summary>
-        public SELDETROControlBase InstantiateControlOfType(System.Guid typdid)
+        public SELDETROControlBase InstantiateControlOfType(System.Guid typeguid)
         {
 
-            Type t = SELDETROControlBase.GetControlTypeOfGuid(typdid);
+            Type t = SELDETROControlBase.GetControlTypeOfGuid(typeguid);
 
             SELDETROControlBase control = null;
             try
@@ -152,7 +152,7 @@ namespace seldetro
         
             // Index 0 puts the control first among the grid children, so the banner and resize
             // borders declared in XAML draw above it and still get the mouse.
-            root.Children.Insert(0, control as UIElement);
+            root.Children.Insert(0, control);
             Control = control;
 
 

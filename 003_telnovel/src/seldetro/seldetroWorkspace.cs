@@ -150,7 +150,7 @@ namespace seldetro
                     XmlSerializer serializer = new XmlSerializer(typeof(BinaryDockNode));
                     // Overwrites the user copy in AppDataFolder and never the factory file.
                     TextWriter writer = new StreamWriter(AppDataFolder + selectedworkspace.FileName);
-                    serializer.Serialize(writer, (BinaryDockNode)node, ns);
+                    serializer.Serialize(writer, node, ns);
                     writer.Close();
 
                     mainwin.dock.ClearLayout();

@@ -129,12 +129,12 @@ namespace seldetro
 
             if (values[1] == DependencyProperty.UnsetValue)
             {
-                return new Thickness(); ;
+                return new Thickness();
             }
 
             if (values[2] == DependencyProperty.UnsetValue)
             {
-                return new Thickness(); ;
+                return new Thickness();
             }
 
             Visibility v1 = (Visibility)values[0];
@@ -207,12 +207,12 @@ namespace seldetro
 
             if (values[1] == DependencyProperty.UnsetValue)
             {
-                return new Thickness(); ;
+                return new Thickness();
             }
 
             if (values[2] == DependencyProperty.UnsetValue)
             {
-                return new Thickness(); ;
+                return new Thickness();
             }
 
             Visibility v1 = (Visibility)values[0];
