@@ -279,9 +279,7 @@ namespace telnovel.ui
         }
         public static string GetSysParam(string name)
         {
-            string result = null;
-
-            return result;
+            return null;
         }
         public List<AvailableCulture> AvailableCultures
         {
@@ -531,7 +529,7 @@ namespace telnovel.ui
 
         public event OnInteractivelyChangedPlaybackPositionHandler OnInteractivelyChangedPlaybackPosition;
 
-        public  void InteractivelyChangePlaybackPoition(object sender, TimeSpan starttime, TimeSpan? duration)
+        public void InteractivelyChangePlaybackPosition(object sender, TimeSpan starttime, TimeSpan? duration)
         {
             if(OnInteractivelyChangedPlaybackPosition != null)
                 OnInteractivelyChangedPlaybackPosition(sender, starttime, duration);

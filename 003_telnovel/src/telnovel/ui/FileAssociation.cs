@@ -48,8 +48,7 @@ namespace telnovel.ui
             // Holds up to 1000 characters; the return value of GetShortPathName is not checked, so
             // a failed or too-long result yields an empty string.
             StringBuilder s = new StringBuilder(1000);
-            uint iSize = (uint)s.Capacity;
-            GetShortPathName(longName, s, iSize);
+            GetShortPathName(longName, s, (uint)s.Capacity);
             return s.ToString();
         }
 

@@ -6,7 +6,7 @@ using System.Windows;
 namespace telnovel.ui
 {
     /// <summary>
-    /// Import catalog for dynamically loaded controls/widgets
+    /// MEF import catalog for the language dictionaries
     /// </summary>
     public class ImportModule
     {

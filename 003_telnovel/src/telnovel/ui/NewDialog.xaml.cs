@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-
 namespace telnovel.ui
 {
 	using System;
@@ -104,7 +100,7 @@ namespace telnovel.ui
 				ProfileControl.AmbientIndexProperty,
 				bindingAmbientIndex2);
 
-			var bindingOutfalls = new Binding("Scenario")
+			var bindingScenario3 = new Binding("Scenario")
 			{
 				Source = this,
 				Mode = BindingMode.OneWay
@@ -113,7 +109,7 @@ namespace telnovel.ui
 			BindingOperations.SetBinding(
 				this.oc,
 				OutfallControl.ScenarioProperty,
-				bindingOutfalls);
+				bindingScenario3);
 
 			var bindingAmbientCondition2 = new Binding("AmbCond")
 			{
@@ -141,49 +137,49 @@ namespace telnovel.ui
 
 			var asmName = asm.GetName().Name;
 
-			var stepAsm1 = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep1Path"]);
+			var step1Stream = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep1Path"]);
 
 			TextRange range1 = new TextRange(
 				this.rt1.Document.ContentStart,
 				this.rt1.Document.ContentEnd);
 
-			range1.Load(stepAsm1, System.Windows.DataFormats.Rtf);
+			range1.Load(step1Stream, System.Windows.DataFormats.Rtf);
 
-			var stepAsm2 = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep2Path"]);
+			var step2Stream = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep2Path"]);
 
 			TextRange range2 = new TextRange(
 			  this.rt2.Document.ContentStart,
 			  this.rt2.Document.ContentEnd);
 
-			range2.Load(stepAsm2, System.Windows.DataFormats.Rtf);
+			range2.Load(step2Stream, System.Windows.DataFormats.Rtf);
 
-			var stepAsm3 = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep3.1Path"]);
+			var step3Stream = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep3.1Path"]);
 
 			TextRange range3 = new TextRange(
 				this.rt3.Document.ContentStart,
 				this.rt3.Document.ContentEnd);
 
-			range3.Load(stepAsm3, System.Windows.DataFormats.Rtf);
+			range3.Load(step3Stream, System.Windows.DataFormats.Rtf);
 
 			// The wizard starts from one condition named "#1" that holds a single default ambient.
 			Scenario s = new Scenario();
 
 			// start from creating a default ambient
-			Ambient level = new Ambient(0, 0);
+			Ambient ambient = new Ambient(0, 0);
 
 			// going to find max depth
-			level.FindMaxDepth();
+			ambient.FindMaxDepth();
 
-			var ac = new AmbientCondition();
+			var condition = new AmbientCondition();
 
-			ac.Name = "#1";
+			condition.Name = "#1";
 
-			ac.Ambients.Add(level);
+			condition.Ambients.Add(ambient);
 
-			s.AmbientConditions.Add(ac);
+			s.AmbientConditions.Add(condition);
 
 			this.Scenario = s;
-			this.AmbCond = ac;
+			this.AmbCond = condition;
 
 			//V1.7 Hotfix
 			ok.IsEnabled = false;
@@ -274,7 +270,7 @@ namespace telnovel.ui
                 {
                     // An outfall temperature of exactly 0.0 counts as not entered when density is
                     // computed with transport.
-                    if(o.Temperature == default(double))
+                    if(o.Temperature == 0)
                     {
                         MessageDialog.Show(
                             this,
@@ -299,18 +295,18 @@ namespace telnovel.ui
 				 app.SelectedAmbientCondition.Ambients.Count > 0 &&
 				 app.SelectedAmbientCondition.Ambients.Count > app.AmbientIndex)
 			{
-				var outputFolderPrev = WorkspaceManager.AppDataFolder + @"Temp";
+				var tempFolder = WorkspaceManager.AppDataFolder + @"Temp";
 
-				if (!Directory.Exists(outputFolderPrev))
+				if (!Directory.Exists(tempFolder))
 				{
-					Directory.CreateDirectory(outputFolderPrev);
+					Directory.CreateDirectory(tempFolder);
 				}
 
 				var dataFoldersList = new List<String>();
 
 				// Each OK creates a fresh GUID folder under AppData Temp, with one subfolder per
 				// ambient named by its TimeInstance.
-				var outputFolder = outputFolderPrev +
+				var outputFolder = tempFolder +
 								@"\" +
 								Guid.NewGuid().ToString() +
 								@"\";
@@ -400,7 +396,7 @@ namespace telnovel.ui
 				 * the VBO update after Sketch_Function is required.
 				 * However, the New transaction initially
 				 * generates default result data.
-				 * At this time, SuppressVBORegeneration must be false.*/
+				 * At this time, SuppressVBORegen must be false.*/
 				var visCtrl
 					= seldetro.SELDETROControlBase.GetRunningInstanceOfType(
 						   typeof(telnovel.ui.controls.VisualizerControl)
@@ -422,15 +418,15 @@ namespace telnovel.ui
 				}
 			}
 
-			var outeCtrl
+			var outfallCtrl
 				= seldetro.SELDETROControlBase.GetRunningInstanceOfType(
 					   typeof(telnovel.ui.controls.OutfallControl)
 					   )
 					as OutfallControl;
 
-			if (outeCtrl != null)
+			if (outfallCtrl != null)
 			{
-				outeCtrl.SelectFirstOutfall();
+				outfallCtrl.SelectFirstOutfall();
 			}
 
 			this.Close();
@@ -450,7 +446,7 @@ namespace telnovel.ui
 
 				// Going back from step 2 moves X to (2 - 1) * -800 = -800.
 				DoubleAnimation dblaniX = new DoubleAnimation(
-							(double)((this.step - 1) * (-800)),
+							(this.step - 1) * (-800),
 							duration);
 
 				this.ct.BeginAnimation(
@@ -494,12 +490,12 @@ namespace telnovel.ui
 				}
 				else
 				{
-					var _prev = thisOne.Currents[0].Depth;
+					var prevDepth = thisOne.Currents[0].Depth;
 
 					for (int i = 1; i < thisOne.Currents.Count; i++)
 					{
 						// V1.3.6.7
-						if (thisOne.Currents[i].Depth <= _prev)
+						if (thisOne.Currents[i].Depth <= prevDepth)
 						{
 							MessageDialog.Show(
 								this,
@@ -511,7 +507,7 @@ namespace telnovel.ui
 						}
 
 						// Each pair i - 1, i is checked, so the first level's temperature counts too.
-						if ((thisOne.Currents[i - 1].Temperature == default(double) || thisOne.Currents[i].Temperature == default(double))
+						if ((thisOne.Currents[i - 1].Temperature == 0 || thisOne.Currents[i].Temperature == 0)
 						    && ac.Scenario.DensityMode == AmbientDensityMode.SalinityTemperature)
                         {
 							MessageDialog.Show(
@@ -523,7 +519,7 @@ namespace telnovel.ui
 							return;
 						}
 
-						_prev = thisOne.Currents[i].Depth;
+						prevDepth = thisOne.Currents[i].Depth;
 					}
 				}
 			}
@@ -536,7 +532,7 @@ namespace telnovel.ui
 				// Each panel is 800 wide inside the 2400-wide conveyor, so going from step 0 to 1
 				// moves X to -800, and from 1 to 2 moves it to -1600.
 				DoubleAnimation dblaniX = new DoubleAnimation(
-							(double)((this.step + 1) * (-800)),
+							(this.step + 1) * (-800),
 							duration);
 
 				this.ct.BeginAnimation(
@@ -568,9 +564,9 @@ namespace telnovel.ui
 		{
 			var sd = sender as TextBlock;
 
-			var name = sd.Text;
+			var arrow = sd.Text;
 
-			var rd = default(RowDefinition);
+			RowDefinition rd = null;
 
 			if (sd == this.ex1)
 			{
@@ -588,7 +584,7 @@ namespace telnovel.ui
 
 			// The state is read from the arrow glyph. When expanded, the row takes the conveyor's
 			// full height; when collapsed, it returns to the 150 pixels set in the XAML.
-			if (name == "▼")
+			if (arrow == "▼")
 			{
 				rd.Height = new GridLength(
 							  this.conveyor.ActualHeight,
@@ -668,13 +664,13 @@ namespace telnovel.ui
 
 			var asmName = asm.GetName().Name;
 
-			var stepAsm3 = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep3.2Path"]);
+			var step3Stream = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep3.2Path"]);
 
 			TextRange range3 = new TextRange(
 				this.rt3.Document.ContentStart,
 				this.rt3.Document.ContentEnd);
 
-			range3.Load(stepAsm3, System.Windows.DataFormats.Rtf);
+			range3.Load(step3Stream, System.Windows.DataFormats.Rtf);
 
 			// Round outfalls take no risers, so the riser button is hidden.
 			this.addriser.Visibility = System.Windows.Visibility.Collapsed;
@@ -701,13 +697,13 @@ namespace telnovel.ui
 
 			var asmName = asm.GetName().Name;
 
-			var stepAsm3 = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep3.1Path"]);
+			var step3Stream = asm.GetManifestResourceStream(asmName + "." + System.Windows.Application.Current.Resources["strStep3.1Path"]);
 
 			TextRange range3 = new TextRange(
 				this.rt3.Document.ContentStart,
 				this.rt3.Document.ContentEnd);
 
-			range3.Load(stepAsm3, System.Windows.DataFormats.Rtf);
+			range3.Load(step3Stream, System.Windows.DataFormats.Rtf);
 
 			this.addriser.Visibility = System.Windows.Visibility.Visible;
 		}
