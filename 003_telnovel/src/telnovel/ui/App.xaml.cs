@@ -92,7 +92,7 @@ namespace telnovel.ui
         {
             SELDETROControlBase ctrl = SELDETROControlBase.GetRunningInstanceOfType(typeof(controls.VisualizerControl));
             if (ctrl != null)
-                (ctrl as VisualizerControl).SeletedOutfallStructure(item);
+                (ctrl as VisualizerControl).SelectOutfallStructure(item);
         }
         public string CurrentJetLagTempDataFolder
         {

@@ -61,9 +61,9 @@ namespace telnovel.ui.controls
             // Direction of 90 adds no rotation, and a Direction of 0 turns it by +90 degrees.
             // Render, JetClip, JetClip1 and GetJetMatrix must all build this same matrix, or the
             // clip lines will not line up with the drawn tube.
-            double x = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
+            double direction = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
             // construct a rotation between -90 to +90 degree
-            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90-x)/180 * Math.PI), new vec3(0,1,0));
+            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90-direction)/180 * Math.PI), new vec3(0,1,0));
 
             SharpGL.Shaders.ShaderProgram shader = null;
 
@@ -150,9 +150,9 @@ namespace telnovel.ui.controls
             var jetmatrix = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
             jetmatrix = GlmNet.glm.translate(jetmatrix, offset);
 
-            double x = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
+            double direction = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
             // construct a rotation between -90 to +90 degree
-            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90-x)/180 * Math.PI), new vec3(0,1,0));
+            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90-direction)/180 * Math.PI), new vec3(0,1,0));
 
            
 
@@ -173,7 +173,7 @@ namespace telnovel.ui.controls
             var T0 = new vec3();
 
             vec3 upper, lower;
-            bool	t_sign;
+            bool	discOnPlane;
 
             for (int i = 0; i < _jet.JetDiscs.Count; i++)
             {
@@ -244,15 +244,15 @@ namespace telnovel.ui.controls
                 upper = new vec3();
                 lower = new vec3();
                 intersected = DiscPlaneIntersection(ccurr, U, V, t, (float)curr.Radius,
-                    plane, true, ref upper, ref lower, out t_sign);
+                    plane, true, ref upper, ref lower, out discOnPlane);
 
 
                 float _c1t = 0, _c2t = 0;
                 DiscsSurfaceInfo dsi = new DiscsSurfaceInfo();
-                // When t_sign comes back true, the disc lies in the plane. The whole disc is
+                // When discOnPlane comes back true, the disc lies in the plane. The whole disc is
                 // emitted as its own polyline, closed on both sides, and intersected is cleared so
                 // that the next disc does not treat it as a crossing.
-                if (intersected && t_sign == true)
+                if (intersected && discOnPlane == true)
                 {   
                     // totally embedded
                     CollectLoopPoints(pp3, pp2);
@@ -391,7 +391,7 @@ namespace telnovel.ui.controls
                                 m1 = new vec3(0, 0, 0);
                                 _c1t = _c1t + 0.0001f;
                                 _c2t = _c2t - 0.0001f;
-                                var interval = (_c2t - _c1t) / (float)(NUM-1);
+                                var interval = (_c2t - _c1t) / (NUM-1);
                                 var _t = _c1t;
                                 for( int j = 0; j < NUM; j ++ )
                                 {
@@ -472,7 +472,7 @@ namespace telnovel.ui.controls
                     0f, plane, false, ref m0, ref m1, out t_sign2))
                 {
                     var d = (t1_ * conc0 + t2 * conc1);
-                    AddSegmentToList(m0, m1, (float)d, num, P, S, T, pp3, pp2);
+                    AddSegmentToList(m0, m1, d, num, P, S, T, pp3, pp2);
                 }
                 t_ += t_interval;
             }
@@ -503,8 +503,8 @@ namespace telnovel.ui.controls
             var SEGMENT = 30;
 					   
 			// This value is one degree in radians.
-			float min = (float)(0.0174532923847 * 1);
-			float max =  (float)(Math.PI - 0.0174532923847 * 1);
+			float min = (float)0.0174532923847;
+			float max =  (float)(Math.PI - 0.0174532923847);
 
 			float interval = (max - min) / (SEGMENT-1);
 
@@ -577,8 +577,8 @@ namespace telnovel.ui.controls
             vec3? n, float radius, vec4 plane, bool quickFilter,
             ref vec3 p1, ref vec3 p2, out bool discOnPlane)
         {
-            vec3 _2d = new vec3(plane);
-            var a = glm.dot(_2d, C);
+            vec3 planeNormal = new vec3(plane);
+            var a = glm.dot(planeNormal, C);
             var EPS = 1e-6f;
 
             discOnPlane = false;
@@ -617,13 +617,12 @@ namespace telnovel.ui.controls
                 
             }
 
-            var t2 = a;
-            var u_v = glm.dot(_2d, rv);
-            var u_u = glm.dot(_2d, ru);
+            var u_v = glm.dot(planeNormal, rv);
+            var u_u = glm.dot(planeNormal, ru);
 
-            var A = t2 - u_v + plane[3];
+            var A = a - u_v + plane[3];
             var B = 2 * u_u;
-            var C_ = t2 + u_v + plane[3];
+            var C_ = a + u_v + plane[3];
 
             var delta = B * B - 4 * A * C_;
 
@@ -817,9 +816,7 @@ namespace telnovel.ui.controls
             // The result divides by zero if t1 equals the reflected tangent t0L.
             var c2 = 2 / glm.dot(v2, v2);
 
-            var r1L = r0L - c2 * glm.dot(v2, r0L) * (v2);
-
-            r1 = r1L;
+            r1 = r0L - c2 * glm.dot(v2, r0L) * (v2);
 
             s1 = glm.cross(t1, r1);
         }
@@ -833,9 +830,9 @@ namespace telnovel.ui.controls
             var jetmatrix = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
             jetmatrix = GlmNet.glm.translate(jetmatrix, offset);
 
-            double x = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
+            double direction = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
            
-            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90 - x) / 180 * Math.PI), new vec3(0, 1, 0));
+            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90 - direction) / 180 * Math.PI), new vec3(0, 1, 0));
 
             var pp3 = new List<Tuple<vec3, vec3, float, int>>();
             var pp2 = new List<Tuple<vec2, vec2, float, int>>();
@@ -1045,15 +1042,15 @@ namespace telnovel.ui.controls
         {
             if (pp3.Count > 0)
             {
-                var someList = new List<Tuple<vec3, vec3, float, int>>();
-                var someList2 = new List<Tuple<vec2, vec2, float, int>>();
+                var loop3 = new List<Tuple<vec3, vec3, float, int>>();
+                var loop2 = new List<Tuple<vec2, vec2, float, int>>();
                 for (int i = 0; i < pp3.Count; i++)
                 {
-                    someList.Add(pp3[i]);
-                    someList2.Add(pp2[i]);
+                    loop3.Add(pp3[i]);
+                    loop2.Add(pp2[i]);
                 }
-                line3.Add(someList);
-                line2.Add(someList2);
+                line3.Add(loop3);
+                line2.Add(loop2);
                 pp3.Clear();
                 pp2.Clear();
             }
@@ -1085,8 +1082,8 @@ namespace telnovel.ui.controls
             var jetmatrix = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
             jetmatrix = GlmNet.glm.translate(jetmatrix, offset);
 
-            double x = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
-            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90 - x) / 180 * Math.PI), new vec3(0, 1, 0));
+            double direction = ((App)Application.Current).SelectedAmbientCondition.Ambients[((App)Application.Current).AmbientIndex].Direction;
+            var jetmat = GlmNet.glm.rotate(jetmatrix, (float)((90 - direction) / 180 * Math.PI), new vec3(0, 1, 0));
 
             ret = jetmat;
             return true;
@@ -1228,8 +1225,8 @@ namespace telnovel.ui.controls
                     // concentration of 1e-2 gives (-2+4)/4 = 0.5. Concentrations of 1 or more give
                     // 1, and 1e-4 or less give 0. MinConcOrder must be negative; zero would divide
                     // by zero.
-                    double concsqrt = Math.Min(Math.Max(Math.Log10(currentd.AverageConc), min_conc_order), 0);
-                    concsqrt = (concsqrt - min_conc_order) / -min_conc_order;
+                    double concunit = Math.Min(Math.Max(Math.Log10(currentd.AverageConc), min_conc_order), 0);
+                    concunit = (concunit - min_conc_order) / -min_conc_order;
 
                     for (int t = 0; t < slice; t++)
                     {
@@ -1239,7 +1236,7 @@ namespace telnovel.ui.controls
                         n[d * slice + t] = Nx * (float)x + Nz * (float)y;
                         // The second component packs the disc number as (d+1)/65536 for the
                         // highlight shader. It is one-based, so zero is never a valid disc.
-                        cc[d * slice + t] = new vec2((float)concsqrt, (d + 1) / 65536.0f);
+                        cc[d * slice + t] = new vec2((float)concunit, (d + 1) / 65536.0f);
 
 
                         if (d == _jet.JetDiscs.Count - 1)
@@ -1249,13 +1246,13 @@ namespace telnovel.ui.controls
                             v[_jet.JetDiscs.Count * slice + t] = C + Nx * (float)x * (float)_jet.JetDiscs.Last().Radius
                                 + Nz * (float)y * (float)_jet.JetDiscs.Last().Radius;
                             n[_jet.JetDiscs.Count * slice + t] = Ny;
-                            cc[_jet.JetDiscs.Count * slice + t] = new vec2((float)concsqrt, (d + 1) / 65536.0f); ;
+                            cc[_jet.JetDiscs.Count * slice + t] = new vec2((float)concunit, (d + 1) / 65536.0f);
                             // 31 is the last slice index, and this holds only while slice is 32.
                             if (t == 31)
                             {
                                 v[_jet.JetDiscs.Count * slice + slice] = C;
                                 n[_jet.JetDiscs.Count * slice + slice] = Ny;
-                                cc[_jet.JetDiscs.Count * slice + slice] = new vec2((float)concsqrt, (d + 1) / 65536.0f);
+                                cc[_jet.JetDiscs.Count * slice + slice] = new vec2((float)concunit, (d + 1) / 65536.0f);
                             }
                         }
 
@@ -1398,8 +1395,8 @@ namespace telnovel.ui.controls
                     prev = Nx;
 
                     int min_conc_order = ((App)Application.Current).TheScenario.MinConcOrder;
-                    double concsqrt = Math.Min(Math.Max(Math.Log10(currentd.AverageConc), min_conc_order), 0);
-                    concsqrt = (concsqrt - min_conc_order) / -min_conc_order;
+                    double concunit = Math.Min(Math.Max(Math.Log10(currentd.AverageConc), min_conc_order), 0);
+                    concunit = (concunit - min_conc_order) / -min_conc_order;
 
                     if (d == jetdiskindex)
                     {
@@ -1409,7 +1406,7 @@ namespace telnovel.ui.controls
                             var y = Math.Sin(interval * t);
                             v[t] = C + Nx * (float)x * (float)currentd.Radius + Nz * (float)y * (float)currentd.Radius;
                             n[t] = Ny;
-                            cc[t] = new vec2((float)concsqrt, (d + 1) / 65536.0f);
+                            cc[t] = new vec2((float)concunit, (d + 1) / 65536.0f);
 
 
                             //all last loops should also be computed
@@ -1418,12 +1415,12 @@ namespace telnovel.ui.controls
                             {
                                 v[slice] = C;
                                 n[slice] = Ny;
-                                cc[slice] = new vec2((float)concsqrt, (d + 1) / 65536.0f);
+                                cc[slice] = new vec2((float)concunit, (d + 1) / 65536.0f);
                             }
 
                             ibufCap[t * 3 + 0] = (uint)(t);
                             ibufCap[t * 3 + 1] = (uint)((t + 1) % slice);
-                            ibufCap[t * 3 + 2] = (uint)(slice);
+                            ibufCap[t * 3 + 2] = slice;
                         }
                         break;
                     }

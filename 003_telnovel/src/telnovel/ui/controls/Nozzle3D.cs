@@ -5,10 +5,6 @@ using System.Windows;
 using SharpGL;
 using SharpGL.Shaders;
 using GlmNet;
-using prid = System.Windows.Media.PixelFormats;
-using pr = System.Drawing.Imaging.PixelFormat;
-using tbd = System.IO;
-using System.Drawing.Imaging;
 
 namespace telnovel.ui.controls {
     public class Nozzle3D : DependencyObject {
@@ -147,8 +143,8 @@ namespace telnovel.ui.controls {
             id++;
         }
 
-        public void SeletedOutfallStructure(object item) {
-            if (item is telnovel.datamodel.Nozzle && (_nozzle as telnovel.datamodel.Nozzle) == item) {
+        public void SelectOutfallStructure(object item) {
+            if (item is telnovel.datamodel.Nozzle && _nozzle == item) {
                 _vc.SetFocusPosition(_focuspos);
             }
         }
@@ -170,7 +166,7 @@ namespace telnovel.ui.controls {
             // caller's matrix untouched. Angles are given in degrees and converted to radians.
             mat4 pos = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
             // As in JetClip, only a nozzle on an outfall is moved along it by Distance.
-            if (((telnovel.datamodel.OutFallItem)_nozzle).Parent is telnovel.datamodel.Outfall) {
+            if (_nozzle.Parent is telnovel.datamodel.Outfall) {
                 pos = glm.translate(pos, new vec3(0, 0, (float)Distance));
             }
             mat4 rotatemat = glm.rotate(pos, (float)(HAngle / 180 * Math.PI), new vec3(0, 1, 0));
@@ -178,7 +174,7 @@ namespace telnovel.ui.controls {
             // The nozzle is rotated by HAngle about Y, moved out to radius r at PortHeight, then
             // tilted by VAngle about Z in its own frame.
             mat4 trans = glm.rotate(glm.translate(rotatemat, new vec3((float)r, (float)PortHeight, 0)), (float)(VAngle / 180 * Math.PI), new vec3(0, 0, 1));
-            // The world-space nozzle origin is cached here so that SeletedOutfallStructure can
+            // The world-space nozzle origin is cached here so that SelectOutfallStructure can
             // focus the camera on it. It stays stale until the nozzle is drawn once.
             _focuspos = new vec3(trans * new vec4(0, 0, 0, 1));
 
@@ -195,7 +191,7 @@ namespace telnovel.ui.controls {
                     break;
             }
             // The vertex count must match the 18 * slice vertices written in RegenerateVBO.
-            gl.DrawArrays((uint)OpenGL.GL_TRIANGLES, 0, 18 * slice);
+            gl.DrawArrays(OpenGL.GL_TRIANGLES, 0, 18 * slice);
             _vba.Unbind(gl);
 
             vec3 nozzpos = new vec3((float)r, (float)PortHeight, 0);
@@ -216,7 +212,7 @@ namespace telnovel.ui.controls {
 
             // Distance is applied as a translation only when the nozzle belongs to an Outfall.
             // Nozzles under any other parent clip at distance zero.
-            if (((telnovel.datamodel.OutFallItem)_nozzle).Parent is telnovel.datamodel.Outfall) {
+            if (_nozzle.Parent is telnovel.datamodel.Outfall) {
                 pos = glm.translate(pos, new vec3(0, 0, (float)Distance));
             }
 
@@ -246,7 +242,7 @@ namespace telnovel.ui.controls {
 
             mat4 pos = new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]);
             // As in JetClip, only a nozzle on an outfall is moved along it by Distance.
-            if (((telnovel.datamodel.OutFallItem)_nozzle).Parent is telnovel.datamodel.Outfall) {
+            if (_nozzle.Parent is telnovel.datamodel.Outfall) {
                 pos = glm.translate(pos, new vec3(0, 0, (float)Distance));
             }
             mat4 rotatemat = glm.rotate(pos, (float)(HAngle / 180 * Math.PI), new vec3(0, 1, 0));
@@ -255,7 +251,7 @@ namespace telnovel.ui.controls {
             mat4 retfound = default(mat4);
             // The match is by reference, not by value, so only this nozzle's own jet object counts
             // as a match.
-            if (this.Jet3D != null && (object)this.Jet3D.Jet == (object)jet) {
+            if (this.Jet3D != null && this.Jet3D.Jet == jet) {
                 this.Jet3D.GetJetMatrix(pos, jet, ref retfound, jpos);
                 ret = retfound;
                 return true;

@@ -105,7 +105,7 @@ namespace telnovel.ui.controls
         /// An Outfall argument only refocuses the view when it is this outfall. Any other object is
         /// passed on to every riser and nozzle, which decide for themselves whether it matches.
         /// </summary>
-        public void SeletedOutfallStructure(object item)
+        public void SelectOutfallStructure(object item)
         {
             if (item is telnovel.datamodel.Outfall)
             {
@@ -117,13 +117,13 @@ namespace telnovel.ui.controls
             }
             else
             {
-                foreach (var o in _riserdict.Values)
+                foreach (var r in _riserdict.Values)
                 {
-                    o.SeletedOutfallStructure(item);
+                    r.SelectOutfallStructure(item);
                 }
-                foreach (var x in _nozzledict.Values)
+                foreach (var n in _nozzledict.Values)
                 {
-                    x.SeletedOutfallStructure(item);
+                    n.SelectOutfallStructure(item);
                 }
             }
         }
@@ -401,23 +401,23 @@ namespace telnovel.ui.controls
 
                 // The ring radius always comes from Diameter, while r (Width, or Diameter for Rod)
                 // only sets how far the ends extend along z.
-                float x0 = (float)Diameter*0.5f;
-                // y0 and x1 hold the cosine and sine of the previous ring angle. They start at
-                // angle 0, which is (1, 0), and are advanced at the end of each iteration.
-                float y0 = 1;
-                float x1 = 0;
+                float ringr = (float)Diameter*0.5f;
+                // prevcos and prevsin hold the cosine and sine of the previous ring angle. They
+                // start at angle 0, which is (1, 0), and are advanced at the end of each iteration.
+                float prevcos = 1;
+                float prevsin = 0;
                 
                 vec3[] pp = new vec3[slice * 12];
                 vec3[] nn = new vec3[pp.Length];
                 // Each slice emits 12 vertices: 3 for the bottom cap, 3 for the top cap and 6 for
                 // two side triangles. The loop runs from 1 to slice, so the last edge ends at
-                // angle 2π and closes the ring against the angle-0 start held in y0/x1.
+                // angle 2π and closes the ring against the angle-0 start held in prevcos/prevsin.
                 for(int i=1; i <= slice; ++i)
                 {
                     float x = (float)Math.Cos(theta * i);
                     float y = (float)Math.Sin(theta * i);
-                    var p0 = bottomcenter + g_xaxis * y0 * x0 + g_yaxis * x1 * x0;
-                    var p1 = bottomcenter + g_xaxis * x * x0 + g_yaxis * y * x0;
+                    var p0 = bottomcenter + g_xaxis * prevcos * ringr + g_yaxis * prevsin * ringr;
+                    var p1 = bottomcenter + g_xaxis * x * ringr + g_yaxis * y * ringr;
 
                     pp[(i - 1) * 12 + 0] = bottomcenter;
                     pp[(i - 1) * 12 + 1] = p0;
@@ -442,15 +442,15 @@ namespace telnovel.ui.controls
                     pp[(i - 1) * 12 + 9] = toppt0;
                     pp[(i - 1) * 12 + 10] = p1;
                     pp[(i - 1) * 12 + 11] = toppt1;
-                    nn[(i - 1) * 12 + 6] = new vec3(y0,x1,0);
+                    nn[(i - 1) * 12 + 6] = new vec3(prevcos,prevsin,0);
                     nn[(i - 1) * 12 + 7] = new vec3(x, y, 0);
-                    nn[(i - 1) * 12 + 8] = new vec3(y0,x1,0);
-                    nn[(i - 1) * 12 + 9] = new vec3(y0, x1,0);
+                    nn[(i - 1) * 12 + 8] = new vec3(prevcos,prevsin,0);
+                    nn[(i - 1) * 12 + 9] = new vec3(prevcos, prevsin,0);
                     nn[(i - 1) * 12 + 10] = new vec3(x, y,0);
                     nn[(i - 1) * 12 + 11] = new vec3(x, y,0);
 
-                    y0 = x;
-                    x1 = y;
+                    prevcos = x;
+                    prevsin = y;
                 }
                 
 
@@ -498,7 +498,7 @@ namespace telnovel.ui.controls
             // translation, so all three must stay identical or jets, clipping and picking will
             // drift apart from the drawn outfall.
             mat4 world = glm.translate(new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]), new vec3((float)this.XOffset, (float)(-this.Depth), (float)(-this.YOffset)));
-            // focuspos is refreshed only here, so SeletedOutfallStructure focuses on the position
+            // focuspos is refreshed only here, so SelectOutfallStructure focuses on the position
             // from the last render. Before the first render it is the zero vector.
             this.focuspos = new vec3(world * new vec4(0, 0, 0, 1));
             switch (mode)
@@ -522,11 +522,11 @@ namespace telnovel.ui.controls
 
             if (_outfall.Type == OutfallType.Flat)
             {
-                gl.DrawArrays((int)OpenGL.GL_TRIANGLES, 0, 36);
+                gl.DrawArrays(OpenGL.GL_TRIANGLES, 0, 36);
             }
             else
             {
-                gl.DrawArrays((int)OpenGL.GL_TRIANGLES, 0, slice*12);
+                gl.DrawArrays(OpenGL.GL_TRIANGLES, 0, slice*12);
             }
            
 

@@ -87,7 +87,7 @@ namespace telnovel.ui.controls
             }
         }
 
-        public void SeletedOutfallStructure(Object item)
+        public void SelectOutfallStructure(Object item)
         {
             if (item is telnovel.datamodel.Riser)
             {
@@ -101,7 +101,7 @@ namespace telnovel.ui.controls
             {
                 foreach (Nozzle3D n3d in _nozzledict.Values)
                 {
-                    n3d.SeletedOutfallStructure(item);
+                    n3d.SelectOutfallStructure(item);
                 }
             }
         }
@@ -229,7 +229,7 @@ namespace telnovel.ui.controls
             _vba.Bind(gl);
 
             mat4 riserM = glm.translate(new mat4(modelmatrix[0], modelmatrix[1], modelmatrix[2], modelmatrix[3]), new vec3(0, 0, (float)Distance));
-            // focuspos changes only here. SeletedOutfallStructure therefore uses the position from
+            // focuspos changes only here. SelectOutfallStructure therefore uses the position from
             // the last render.
             focuspos = new vec3(riserM * new vec4(0, 0, 0, 1));
 
@@ -243,7 +243,7 @@ namespace telnovel.ui.controls
                 case RenderMode.Pick:
                     {
                         // encode id into two colour channels for picking
-                        _vc.UseOutfallIDShader(riserM).SetUniform3(gl, "id", (float)Math.Floor((double)_id / 256d) / 255f, (float)Math.Floor((double)_id % 256) / 255f, 0);
+                        _vc.UseOutfallIDShader(riserM).SetUniform3(gl, "id", (float)Math.Floor(_id / 256d) / 255f, (float)Math.Floor((double)_id % 256) / 255f, 0);
                         break;
                     }
             }

@@ -178,11 +178,11 @@ namespace telnovel.ui.controls
             openGLControl.InvalidateVisual();
         }
 
-        public void SeletedOutfallStructure(object item)
+        public void SelectOutfallStructure(object item)
         {
             foreach (var o in outfalls)
             {
-                o.SeletedOutfallStructure(item);
+                o.SelectOutfallStructure(item);
             }
         }
 
