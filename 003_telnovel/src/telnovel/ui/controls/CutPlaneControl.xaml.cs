@@ -94,7 +94,7 @@ namespace telnovel.ui.controls
                 // binding, already sees the new type when it resyncs Distance.
                 this.ClipplaneType = ClipplaneType.Horizontal;
                 app.ClipplaneType = ClipplaneType.Horizontal;
-                (System.Windows.Application.Current as App).Clipplane = new vec4(0, 1, 0, 0);
+                app.Clipplane = new vec4(0, 1, 0, 0);
             }
             else if (rb == vcp2)
             {
@@ -104,7 +104,7 @@ namespace telnovel.ui.controls
                 // upright. dir = 0 gives (0, 0, -1) and 90 degrees gives (1, 0, 0).
                 float nz = -(float)Math.Cos(dir);
                 float nx = (float)Math.Sin(dir);
-                (System.Windows.Application.Current as App).Clipplane = new vec4(nx, 0, nz, 0);
+                app.Clipplane = new vec4(nx, 0, nz, 0);
             }
             else if (rb == vcp)
             {
@@ -114,7 +114,7 @@ namespace telnovel.ui.controls
                 // for the same dir. dir = 0 gives (-1, 0, 0).
                 float nz = -(float)Math.Sin(dir);
                 float nx = -(float)Math.Cos(dir);
-                (System.Windows.Application.Current as App).Clipplane = new vec4(nx, 0, nz, 0);
+                app.Clipplane = new vec4(nx, 0, nz, 0);
             }
             else if (rb == ncp)
             {
@@ -245,11 +245,11 @@ namespace telnovel.ui.controls
         {
             this.InitializeComponent();
             var clipplanebind = new Binding("Clipplane");
-            clipplanebind.Source = ((System.Windows.Application.Current as App));
+            clipplanebind.Source = System.Windows.Application.Current as App;
             BindingOperations.SetBinding(this, CutPlaneControl.ClipplaneProperty, clipplanebind);
 
             var hoverptbind = new Binding("ClipplaneHoverPos");
-            hoverptbind.Source = ((System.Windows.Application.Current as App));
+            hoverptbind.Source = System.Windows.Application.Current as App;
             BindingOperations.SetBinding(this, CutPlaneControl.HoverPtProperty, hoverptbind);
         }
 
@@ -296,13 +296,13 @@ namespace telnovel.ui.controls
                         // A fraction across the extent, e.g. xlen 5 over a width of 20 gives 0.25
                         // of _concwidth. The clamp makes points on or past the edge read the
                         // border cell.
-                        float mira = (xlen) / (_maxx - _minx);
-                        float mirb = (ylen) / (_maxy - _miny);
+                        float fracx = (xlen) / (_maxx - _minx);
+                        float fracy = (ylen) / (_maxy - _miny);
 
-                        int porx = (int)Math.Max(Math.Min(mira * _concwidth, _concwidth - 1), 0);
-                        int pory = (int)Math.Max(Math.Min(mirb * _concheight, _concheight - 1), 0);
+                        int cellx = (int)Math.Max(Math.Min(fracx * _concwidth, _concwidth - 1), 0);
+                        int celly = (int)Math.Max(Math.Min(fracy * _concheight, _concheight - 1), 0);
 
-                        float conc = this._conc[(int)(pory) * _concwidth + (int)porx];
+                        float conc = this._conc[celly * _concwidth + cellx];
                         // A zero cell is shown as no value.
                         if (conc == 0)
                         {
@@ -501,10 +501,10 @@ namespace telnovel.ui.controls
                 stroke_bind_jet.Mode = BindingMode.OneWay;
                 stroke_mb.Bindings.Add(stroke_bind_jet);
 
-                Binding stroke_bind_appss = new Binding("SelectedJet");
-                stroke_bind_appss.Source = ((System.Windows.Application.Current as App));
-                stroke_bind_appss.Mode = BindingMode.OneWay;
-                stroke_mb.Bindings.Add(stroke_bind_appss);
+                Binding stroke_bind_selectedjet = new Binding("SelectedJet");
+                stroke_bind_selectedjet.Source = System.Windows.Application.Current as App;
+                stroke_bind_selectedjet.Mode = BindingMode.OneWay;
+                stroke_mb.Bindings.Add(stroke_bind_selectedjet);
 
                 stroke_mb.Converter = SelectedStrokeColorConverter.Instance;
 
@@ -515,10 +515,10 @@ namespace telnovel.ui.controls
                 strokethickness_bind_jet.Mode = BindingMode.OneWay;
                 strokethickness_mb.Bindings.Add(strokethickness_bind_jet);
 
-                Binding strokethickness_bind_appss = new Binding("SelectedJet");
-                strokethickness_bind_appss.Source = ((System.Windows.Application.Current as App));
-                strokethickness_bind_appss.Mode = BindingMode.OneWay;
-                strokethickness_mb.Bindings.Add(strokethickness_bind_appss);
+                Binding strokethickness_bind_selectedjet = new Binding("SelectedJet");
+                strokethickness_bind_selectedjet.Source = System.Windows.Application.Current as App;
+                strokethickness_bind_selectedjet.Mode = BindingMode.OneWay;
+                strokethickness_mb.Bindings.Add(strokethickness_bind_selectedjet);
 
                 Binding strokethickness_bind_scale = new Binding("ScaleX");
                 strokethickness_bind_scale.Source = this.Scaling;
@@ -631,19 +631,18 @@ namespace telnovel.ui.controls
 
         /// <summary>
         /// GetPosition on the image undoes its render transform, so the fractions share the
-        /// clipcorners frame. mira 0.5 with mirb 0 is the midpoint of edge 0-&gt;1. Setting the app
+        /// clipcorners frame. fracx 0.5 with fracy 0 is the midpoint of edge 0-&gt;1. Setting the app
         /// value also reaches SetHoverPt through the binding.
         /// </summary>
         private void Img_MouseMove(object sender, MouseEventArgs e)
         {
-            var pos = e.GetPosition(this.can);
             var pos2 = e.GetPosition(sender as Image);
-            var mira = (float)pos2.X / (float)(sender as Image).ActualWidth;
-            var mirb = (float)pos2.Y / (float)(sender as Image).ActualHeight;
+            var fracx = (float)pos2.X / (float)(sender as Image).ActualWidth;
+            var fracy = (float)pos2.Y / (float)(sender as Image).ActualHeight;
             var xdir = (_clipcorners[1] - _clipcorners[0]);
             var ydir = (_clipcorners[3] - _clipcorners[0]);
-            var screenpt = _clipcorners[0] + xdir * mira + ydir * mirb;
-            (System.Windows.Application.Current as App).ClipplaneHoverPos = screenpt;
+            var hoverpos = _clipcorners[0] + xdir * fracx + ydir * fracy;
+            (System.Windows.Application.Current as App).ClipplaneHoverPos = hoverpos;
             var vis = SELDETROControlBase.GetRunningInstanceOfType(typeof(VisualizerControl)) as VisualizerControl;
             if (vis != null)
             {
@@ -651,10 +650,10 @@ namespace telnovel.ui.controls
             }
 
             // Clamped to the grid as in SetHoverPt.
-            int porx = (int)Math.Max(Math.Min(mira * _concwidth, _concwidth - 1), 0);
-            int pory = (int)Math.Max(Math.Min(mirb * _concheight, _concheight - 1), 0);
+            int cellx = (int)Math.Max(Math.Min(fracx * _concwidth, _concwidth - 1), 0);
+            int celly = (int)Math.Max(Math.Min(fracy * _concheight, _concheight - 1), 0);
 
-            float conc = this._conc[(int)(pory) * _concwidth + (int)porx];
+            float conc = this._conc[celly * _concwidth + cellx];
             if (conc == 0)
             {
                 this.HoverConc = null;

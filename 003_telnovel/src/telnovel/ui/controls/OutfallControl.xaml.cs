@@ -110,7 +110,7 @@ namespace telnovel.ui.controls {
        
 
         public object SelectedItem {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set {
                 SetValue(SelectedItemProperty, value);
             }
@@ -217,8 +217,6 @@ namespace telnovel.ui.controls {
         }
 
         private void btnAddRiser_Click(object sender, RoutedEventArgs e) {
-            var scenario = this.Scenario;
-
             Button button = (sender as Button);
 
             if (button.DataContext == null) { return; }
@@ -228,7 +226,7 @@ namespace telnovel.ui.controls {
             if (button.DataContext is Outfall) {
                 o = button.DataContext as Outfall;
             } else if (button.DataContext is Riser) {
-                o = ((button.DataContext as Riser) as OutFallItem).Parent as Outfall;
+                o = (button.DataContext as Riser).Parent as Outfall;
             } else { return; }
 
             // Regeneration is suppressed while items are added, then rebuilt once after the riser
@@ -391,8 +389,8 @@ namespace telnovel.ui.controls {
                 Nozzle n = button.DataContext as Nozzle;
                 // The clicked nozzle's Parent decides which collection receives the new sibling
                 // and which spacing rule applies.
-                if ((n as OutFallItem).Parent is Outfall) {
-                    Outfall outfall = (n as OutFallItem).Parent as Outfall;
+                if (n.Parent is Outfall) {
+                    Outfall outfall = n.Parent as Outfall;
                     foreach (OutFallItem o in outfall.OutFallItems) {
                         if (o is Nozzle) {
                             max_nozzle = o as Nozzle;
@@ -422,7 +420,7 @@ namespace telnovel.ui.controls {
 
                     TreeViewSelectNozzle(outfall, null, new_nozzle);
                 } else {
-                    Riser r = ((n as OutFallItem).Parent as Riser);
+                    Riser r = (n.Parent as Riser);
                     double max_angle = r.GetMaxAngle();
                     if (r.Nozzles.Count > 0) { max_nozzle = r.Nozzles.Last(); }
 
@@ -457,30 +455,28 @@ namespace telnovel.ui.controls {
         }
 
         private void btnDelRiser_Click(object sender, RoutedEventArgs e) {
-            var scenario = this.Scenario;
             Button button = (sender as Button);
 
             if (seldetro.MessageDialog.ShowYesNo(Application.Current.Resources["strDelRiser"] as string, Application.Current.Resources["strDelRiserMsg"] as string)) {
-                (((button.DataContext as Riser) as OutFallItem).Parent as Outfall).OutFallItems.Remove(button.DataContext as Riser);
-                (((button.DataContext as Riser) as OutFallItem).Parent as Outfall).NotifyPropertyChanged("TotalFlow");
+                ((button.DataContext as Riser).Parent as Outfall).OutFallItems.Remove(button.DataContext as Riser);
+                ((button.DataContext as Riser).Parent as Outfall).NotifyPropertyChanged("TotalFlow");
 
             }
         }
 
         private void btnDelNozzle_Click(object sender, RoutedEventArgs e) {
-            var scenario = this.Scenario;
             Button button = (sender as Button);
             Nozzle n = button.DataContext as Nozzle;
             if (seldetro.MessageDialog.ShowYesNo(Application.Current.Resources["strDelNozzle"] as string, Application.Current.Resources["strDelNozzleMsg"] as string)) {
                 // A nozzle lives in Riser.Nozzles or in Outfall.OutFallItems depending on its
                 // Parent, so removal and the TotalFlow notices follow the same split.
-                if ((n as OutFallItem).Parent is Riser) {
-                    ((n as OutFallItem).Parent as Riser).Nozzles.Remove(n as Nozzle);
-                    ((n as OutFallItem).Parent as Riser).NotifyPropertyChanged("TotalFlow");
-                    (((n as OutFallItem).Parent as Riser).Parent as Outfall).NotifyPropertyChanged("TotalFlow");
+                if (n.Parent is Riser) {
+                    (n.Parent as Riser).Nozzles.Remove(n);
+                    (n.Parent as Riser).NotifyPropertyChanged("TotalFlow");
+                    ((n.Parent as Riser).Parent as Outfall).NotifyPropertyChanged("TotalFlow");
                 } else {
-                    ((n as OutFallItem).Parent as Outfall).OutFallItems.Remove(n as Nozzle);
-                    ((n as OutFallItem).Parent as Outfall).NotifyPropertyChanged("TotalFlow");
+                    (n.Parent as Outfall).OutFallItems.Remove(n);
+                    (n.Parent as Outfall).NotifyPropertyChanged("TotalFlow");
                 }
                 
             }
@@ -519,7 +515,7 @@ namespace telnovel.ui.controls {
             ao.Width = 4;
             ao.Length = 200;
             ao.Density = 1.0;
-            // The Port style sets no Diameter, and its depth is MaxDepth + 1.0 rather than
+            // This style sets no Diameter, and its depth is MaxDepth + 1.0 rather than
             // MaxDepth plus half a diameter.
             ao.Depth = ambientMaxDepth + 1.0;
 

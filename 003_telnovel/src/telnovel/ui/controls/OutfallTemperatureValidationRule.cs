@@ -18,7 +18,7 @@ namespace telnovel.ui.controls
             // empty-field message.
             if (String.IsNullOrWhiteSpace(strValue))
             {
-                return new ValidationResult(false, ((System.Windows.Application.Current as App).Resources["strErrEmpty"] as string));
+                return new ValidationResult(false, System.Windows.Application.Current.Resources["strErrEmpty"] as string);
             }
             return new ValidationResult(true, null);
         }

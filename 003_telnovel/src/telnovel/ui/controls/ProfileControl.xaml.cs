@@ -308,8 +308,6 @@ namespace telnovel.ui.controls
             double dmax = -float.MaxValue;
             double dmin = float.MaxValue;
 
-            dmax = -float.MaxValue;
-            dmin = float.MaxValue;
             foreach (Current c in a.Currents)
             {
                 dmax = Math.Max(dmax, c.DensityEquivalent);

@@ -19,9 +19,7 @@ namespace telnovel.ui.controls
             // upward from it and throws if the key is not found.
             FrameworkElement element = container as FrameworkElement;
 
-            // Anything that is not an OutFallItem casts to null, which is not a Riser, so it also
-            // gets the nozzle template.
-            if (item as OutFallItem is Riser)
+            if (item is Riser)
             {
                 return element.FindResource("RiserDataTemplate") as DataTemplate;
             }
